@@ -1,0 +1,22 @@
+namespace SelsaRa.Properties
+{
+    using System.CodeDom.Compiler;
+    using System.Configuration;
+    using System.Runtime.CompilerServices;
+
+    [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "10.0.0.0"), CompilerGenerated]
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        // Fields
+        private static Settings defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
+
+        // Properties
+        public static Settings Default
+        {
+            get
+            {
+                return defaultInstance;
+            }
+        }
+    }
+}
