@@ -401,12 +401,12 @@ namespace SelsaRa
                         long TheEndOddBytesCounter = 0;
 
                         // i is the number of command lines. A partial final line counts as one
-                        // more line. The words past the data in that line are filled with 0xFF,
-                        // which matches erased flash.
+                        // more line. Its data words (two bytes each) are kept and the words past
+                        // them are filled with 0xFF, which matches erased flash.
                         long i = BytesInFileCounter / BytesInStrCnt;
                         if (BytesInFileCounter > i * BytesInStrCnt)
                         {
-                            TheEndOddBytesCounter = (BytesInFileCounter - (i * BytesInStrCnt)) / minPacketForCurrentMetodChecksum;
+                            TheEndOddBytesCounter = (BytesInFileCounter - (i * BytesInStrCnt)) / 2;
                             i += 1;
                         }
 

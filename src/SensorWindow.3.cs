@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.IO;
-using AsyncAwaitServer;
 using System.Linq;
 using System.Security.AccessControl;
 
@@ -181,7 +180,7 @@ namespace SelsaRa
                     GlobalFunctions.MessagePopUp("Read Head Information Error!", ref SensorBufferFile, this.Text);
                     return false;
                 }
-                if (currentSensor.Type == SensorType.NON) return true;
+                if (currentSensor.Type == SensorType.NO_HEAD) return true;
 
                 if (!GetSensorProperties())
                 {

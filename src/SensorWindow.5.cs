@@ -497,7 +497,7 @@ namespace SelsaRa
                 SpeedTestWindow.ControlBox = false;
                 SpeedTestWindow.Show();
 
-                OnLneTestSpeedMessage = new Label();
+                OnLneTestSpeedMessage = new System.Windows.Forms.Label();
                 OnLneTestSpeedMessage.TextAlign = ContentAlignment.MiddleCenter;
                 SpeedTestWindow.Controls.Add(OnLneTestSpeedMessage);
                 OnLneTestSpeedMessage.Text = "XXXXXX";

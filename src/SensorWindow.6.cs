@@ -206,7 +206,7 @@ namespace SelsaRa
 
             string Reply;
             int RpyLen;
-            if (!SendCommand("MM", "*", out Reply, out RpyLen))
+            if (!SendCommand("MM", "*", out Reply, out RpyLen, false))
             {
                 currentSensor.ExtraMode = GlobalFunctions.SpecialMode.REGULAR;
                 return false;
@@ -235,7 +235,7 @@ namespace SelsaRa
         {
             string Reply;
             int RpyLen;
-            if (!SendCommand("MM " + (new_state ? "16" : "2"), "*", out Reply, out RpyLen))
+            if (!SendCommand("MM " + (new_state ? "16" : "2"), "*", out Reply, out RpyLen, false))
             {
                 return false;
             }

@@ -27,7 +27,7 @@ namespace SelsaRa
         public EndPoint UDP_EndPoint;
         
         //some constants
-        private const string RequestCommandStartString = "OPHCMD";
+        internal const string RequestCommandStartString = "OPHCMD";
         /// <summary>
         /// Upper bound on samples held for statistics. StatisticArrayPointer indexes into that
         /// store and must stay below this value, so at 40000 it has to wrap or stop.
@@ -146,7 +146,7 @@ namespace SelsaRa
         bool TestSpeedFlag;
         long numOfChar;
         Form SpeedTestWindow;
-        Label OnLneTestSpeedMessage;       
+        System.Windows.Forms.Label OnLneTestSpeedMessage;       
 
         private double freq;
         private uint dTime_uS;
