@@ -19,6 +19,7 @@ namespace DalviTor.Tests
     {
         private static readonly Control Marshal;
         private static readonly Queue<DialogResult> Answers = new Queue<DialogResult>();
+        private static readonly List<KeyValuePair<Type, Action<Form>>> FormHandlers = new List<KeyValuePair<Type, Action<Form>>>();
         private static readonly FieldInfo MessageText =
             typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
                 .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -58,6 +59,7 @@ namespace DalviTor.Tests
             {
                 Messages.Clear();
                 Answers.Clear();
+                FormHandlers.Clear();
                 try
                 {
                     body();
@@ -79,6 +81,12 @@ namespace DalviTor.Tests
         {
             foreach (DialogResult result in results)
                 Answers.Enqueue(result);
+        }
+
+        /// <summary>Runs act once on the next shown form of type T, such as a modal dialog.</summary>
+        public static void When<T>(Action<T> act) where T : Form
+        {
+            FormHandlers.Add(new KeyValuePair<Type, Action<Form>>(typeof(T), form => act((T)form)));
         }
 
         /// <summary>Runs the message loop until condition holds; false after timeoutMs.</summary>
@@ -129,6 +137,17 @@ namespace DalviTor.Tests
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
+                int handler = FormHandlers.FindIndex(h => h.Key == form.GetType());
+                if (handler >= 0 && form.Visible)
+                {
+                    Action<Form> act = FormHandlers[handler].Value;
+                    FormHandlers.RemoveAt(handler);
+                    // Posted, since Mono runs no timer tick while the same tick is running and
+                    // act may show a message box.
+                    Form shown = form;
+                    Marshal.BeginInvoke((MethodInvoker)delegate { act(shown); });
+                    continue;
+                }
                 if (form.GetType().Name != "MessageBoxForm" || !form.Visible || form.DialogResult != DialogResult.None)
                     continue;
                 Messages.Add((string)MessageText.GetValue(form));
