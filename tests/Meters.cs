@@ -1,0 +1,37 @@
+using System;
+using System.Linq;
+using MeterStub;
+using SelsaRa;
+
+namespace DalviTor.Tests
+{
+    /// <summary>
+    /// A stand-in meter at its own loopback address, telnet port 23, without a serial port unless
+    /// the options name one.
+    /// </summary>
+    public sealed class TestMeter : IDisposable
+    {
+        private static int NextHost = 10;
+
+        public readonly string Address;
+        public readonly Meter Meter;
+
+        public TestMeter(params string[] options)
+        {
+            Address = "127.0.0." + NextHost++;
+            Meter = new Meter(new[] { "--ip", Address, "--serial", "none", "--serial-dev", "none" }.Concat(options).ToArray());
+            Meter.Start();
+        }
+
+        /// <summary>Opens the meter's sensor window as the main window's Connect does.</summary>
+        public SensorWindow Connect(MainWindow main)
+        {
+            return main.OpenSensorWindow(Address);
+        }
+
+        public void Dispose()
+        {
+            Meter.Dispose();
+        }
+    }
+}
