@@ -466,7 +466,7 @@ namespace SelsaRa
             {
                 AvrTimeOutsUs = 1.0;
             }
-            var num = (int)(TimeForCalcMs * 1000.0) / AvrTimeOutsUs;
+            var num = (long)(TimeForCalcMs * 1000.0) / AvrTimeOutsUs;
             if ((num > 40000.0) || (num == 0.0))
             {
                 num = 40000.0;
