@@ -484,7 +484,7 @@ namespace SelsaRa
                 }
                 if (val[last_count - i] != 0.0)
                 {
-                    val2[i] = val[last_count - i];
+                    val2[num4] = val[last_count - i];
                     num4++;
                 }
             }
