@@ -28,11 +28,11 @@ namespace SelsaRa
             pane.Title.Text = "";
             pane.Title.IsVisible = false;
             pane.XAxis.Title.Text = "Time (s)";
-            pane.YAxis.Title.Text = SW.PowerLine.Label.Text;
+            // The legend names each line and its unit.
+            pane.YAxis.Title.IsVisible = false;
             AddLine(pane, SW.PowerLine, Color.Blue);
             if (SW.currentSensor.Type == SensorWindow.SensorType.WM)
             {
-                pane.YAxis.Title.Text = "Power(W), Flow(l/min), Temperature(°C)";
                 AddLine(pane, SW.FlowRateLine, Color.Green);
                 AddLine(pane, SW.TempInLine, Color.DarkCyan);
                 AddLine(pane, SW.TempOutLine, Color.Red);

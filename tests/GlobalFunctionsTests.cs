@@ -37,14 +37,16 @@ namespace DalviTor.Tests
         {
             double[] samples = new double[40000];
             samples[1] = 1;
-            samples[0] = 5;
-            samples[39999] = 3;
-            // Four samples of 1000 us in a 4 ms window: slots 1, 0, 39999 and an empty 39998.
+            samples[39999] = 5;
+            samples[39998] = 3;
+            // Four samples of 1000 us in a 4 ms window: slots 1, an empty 0, 39999 and 39998.
             GlobalFunctions.StatisticStruct st = GlobalFunctions.StatisticCalculation(samples, 1000, 1, 4);
             Assert.Equal(3, st.Average, 9);
             Assert.Equal(1, st.Minimum);
             Assert.Equal(5, st.Maximum);
             Assert.Equal(2, st.STDev, 9);
+            // The longest listed window, an hour, takes the whole ring.
+            Assert.Equal(3, GlobalFunctions.StatisticCalculation(samples, 1000, 1, 3600 * 1000).Average, 9);
 
             // One nonzero sample is not enough for statistics.
             double[] single = new double[40000];

@@ -67,20 +67,6 @@ namespace DalviTor.Tests
         }
 
         [Fact]
-        public void StatisticsSkipZeroReadingsBetweenOthers()
-        {
-            double[] samples = new double[40000];
-            samples[3] = 2;
-            samples[2] = 0;
-            samples[1] = 4;
-            samples[0] = 6;
-            GlobalFunctions.StatisticStruct st = GlobalFunctions.StatisticCalculation(samples, 1000, 3, 4);
-            Assert.Equal(4, st.Average, 9);
-            Assert.Equal(2, st.Minimum);
-            Assert.Equal(6, st.Maximum);
-        }
-
-        [Fact]
         public void ThermalEnergyWalksItsStatesAndPyroEnergyComesFromTheBinaryStream()
         {
             using (TestMeter thermal = new TestMeter("--value", "0.25"))

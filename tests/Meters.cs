@@ -11,7 +11,7 @@ namespace DalviTor.Tests
     /// </summary>
     public sealed class TestMeter : IDisposable
     {
-        private static int NextHost = 20;
+        private static int NextHost = 10;
 
         public readonly string Address;
         public readonly Meter Meter;
