@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using SelsaRa;
 using Xunit;
@@ -7,22 +9,74 @@ namespace DalviTor.Tests
     public class ConnectTests
     {
         [Fact]
-        public void ConnectTitlesTheWindowAndStartsMeasuring()
+        public void ConnectOverTelnetAndSerialTitlesTheWindowAndStartsMeasuring()
         {
-            using (TestMeter meter = new TestMeter())
+            using (TestMeter meter = new TestMeter("--serial", "COM9"))
             {
                 Ui.Run(() =>
                 {
                     MainWindow main = new MainWindow();
                     main.Show();
-                    SensorWindow sensor = meter.Connect(main);
-                    Assert.NotNull(sensor);
-                    Assert.Contains("(F/W:1.20)", sensor.Text);
-                    Assert.Contains("Sensor:", sensor.Text);
-                    Label reading = Ui.Get<Label>(sensor, "MeasurementValueLabel");
-                    Assert.True(Ui.WaitFor(() => reading.Text.EndsWith("mW")), reading.Text);
-                    Assert.Equal("Stop", Ui.Get<Button>(sensor, "StartStopButton").Text);
+                    string n = meter.Address.Split('.')[3];
+                    foreach (string address in new[] { meter.Address, "COM9" })
+                    {
+                        SensorWindow sensor = main.OpenSensorWindow(address);
+                        Assert.NotNull(sensor);
+                        Assert.Equal("LabMeter" + n + " (S/N:7000" + n + ") (F/W:1.20) Address: " + address + " Sensor: T30-TH (S/N: 3000" + n + ")", sensor.Text);
+                        Label reading = Ui.Get<Label>(sensor, "MeasurementValueLabel");
+                        Assert.True(Ui.WaitFor(() => reading.Text.StartsWith("1.") && reading.Text.EndsWith("mW")), address + ": " + reading.Text);
+                        Assert.Equal("Stop", Ui.Get<Button>(sensor, "StartStopButton").Text);
+                        sensor.Close();
+                    }
+                    Assert.Empty(Ui.Messages);
                 });
+            }
+        }
+
+        [Fact]
+        public void NoMeterBootModeAndANewerFirmwareFileEachGiveTheirMessage()
+        {
+            // "IP not responding!" needs an address that doesn't answer ping, which loopback can't give.
+            TestMeter gone = new TestMeter();
+            gone.Dispose();
+            string firmware = Path.Combine("Firmware", "EA1A121.bin");
+            using (TestMeter boot = new TestMeter())
+            using (TestMeter old = new TestMeter())
+            {
+                boot.Meter.Handle("DL 777");
+                try
+                {
+                    Ui.Run(() =>
+                    {
+                        MainWindow main = new MainWindow();
+                        main.Show();
+                        Assert.Null(gone.Connect(main));
+                        Assert.Equal(new[] { "Telnet Connection Failed! (May be busy)" }, Ui.Messages);
+
+                        // No: stay in boot mode; Cancel: close.
+                        Ui.Answer(DialogResult.No, DialogResult.Cancel);
+                        SensorWindow sensor = boot.Connect(main);
+                        Assert.NotNull(sensor);
+                        Assert.StartsWith("Warning: Device is in Boot Mode.", Ui.Messages[1]);
+                        Assert.Equal("Boot Mode Device (S/N:7000" + boot.Address.Split('.')[3] + ") (F/W:1.20) Address: " + boot.Address, sensor.Text);
+                        Assert.False(Ui.Get<Button>(sensor, "StartStopButton").Enabled);
+                        sensor.Close();
+                        Assert.Null(boot.Connect(main));
+                        Assert.StartsWith("Warning: Device is in Boot Mode.", Ui.Messages[2]);
+
+                        Directory.CreateDirectory("Firmware");
+                        File.WriteAllBytes(firmware, new byte[64]);
+                        Ui.Answer(DialogResult.Cancel);
+                        Assert.Null(old.Connect(main));
+                        Assert.Equal(4, Ui.Messages.Count);
+                        Assert.StartsWith("Found new firmware version!", Ui.Messages[3]);
+                        Assert.False(old.Meter.BootMode);
+                    });
+                }
+                finally
+                {
+                    File.Delete(firmware);
+                }
             }
         }
     }
