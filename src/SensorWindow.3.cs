@@ -161,6 +161,9 @@ namespace SelsaRa
             if (TypeOfConnection == ConnectionType.EthernetTelnet)
             {
                 TelnetConn = new TelnetConnection(DeviceInterfaceAddress, DevicePortNumberIP_Telnet, out result, this);
+                // A new session: a meter that restarted meanwhile no longer echoes, and replies
+                // are found with or without an echo only while none is expected.
+                TelnetEchoEnFlag = false;
             }
             else if (TypeOfConnection == ConnectionType.RS232_USB)
             {
