@@ -387,7 +387,9 @@ namespace SelsaRa
                         // the upgrade with the old firmware still intact.
                         long BytesInFileCounter = br.BaseStream.Length;
 
-                        byte[] b = new byte[BytesInFileCounter];
+                        // One spare 0xFF byte completes the last word of an odd-sized file.
+                        byte[] b = new byte[BytesInFileCounter + 1];
+                        b[BytesInFileCounter] = 0xFF;
                         int minPacketForCurrentUpgradeMethod = IsLittleEndian ? 2 : 4;  
                         int bytesInStrRaw = bytesInStr * minPacketForCurrentUpgradeMethod;
                         int minPacketForCurrentMetodChecksum = IsLittleEndian ? 2 : 4;
@@ -406,7 +408,7 @@ namespace SelsaRa
                         long i = BytesInFileCounter / BytesInStrCnt;
                         if (BytesInFileCounter > i * BytesInStrCnt)
                         {
-                            TheEndOddBytesCounter = (BytesInFileCounter - (i * BytesInStrCnt)) / 2;
+                            TheEndOddBytesCounter = (BytesInFileCounter - (i * BytesInStrCnt) + 1) / 2;
                             i += 1;
                         }
 
