@@ -199,6 +199,9 @@ namespace SelsaRa
 
                     tmpSWT.deviceSt = SensorWindow.DeviceState.IDLE;
 
+                    // START disabled the window, and Mono does not close a disabled form.
+                    tmpSWT.Enabled = true;
+
                     tmpSWT.Close();
 
                     return;
