@@ -1,0 +1,80 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using MeterStub;
+using SelsaRa;
+using Xunit;
+
+namespace DalviTor.Tests
+{
+    public class LostLinkTests
+    {
+        [Fact]
+        public void LostLinkReconnectsByItselfAndAMeterThatStaysAwayIsAskedAboutAndAbortCloses()
+        {
+            TestMeter meter = new TestMeter();
+            Meter back = null;
+            try
+            {
+                Ui.Run(() =>
+                {
+                    MainWindow main = new MainWindow();
+                    main.Show();
+                    SensorWindow sensor = meter.Connect(main);
+                    Label reading = Ui.Get<Label>(sensor, "MeasurementValueLabel");
+                    Assert.True(Ui.WaitFor(() => reading.Text.StartsWith("1.")), reading.Text);
+
+                    // The meter restarts on the same address, now reading 4.5 mW.
+                    meter.Dispose();
+                    back = new Meter(new[] { "--ip", meter.Address, "--serial", "none", "--serial-dev", "none", "--value", "4.5E-3" });
+                    back.Start();
+                    Assert.True(Ui.WaitFor(() => reading.Text.StartsWith("4.") && reading.Text.EndsWith("mW"), 20000), reading.Text);
+                    Assert.Empty(Ui.Messages);
+
+                    back.Dispose();
+                    Ui.Answer(DialogResult.Abort);
+                    Assert.True(Ui.WaitFor(() => sensor.IsDisposed, 30000));
+                    Assert.Equal(new[] { "Lost connection : " + meter.Address }, Ui.Messages);
+                    Assert.Null(Ui.Find<SensorWindow>());
+                });
+            }
+            finally
+            {
+                meter.Dispose();
+                if (back != null)
+                    back.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ThreeAutoTriesPrecedeEachQuestionRetryTriesAgainAndIgnoreLeavesTheWindowIdle()
+        {
+            using (TestMeter meter = new TestMeter())
+            {
+                Ui.Run(() =>
+                {
+                    MainWindow main = new MainWindow();
+                    main.Show();
+                    SensorWindow sensor = meter.Connect(main);
+                    Label reading = Ui.Get<Label>(sensor, "MeasurementValueLabel");
+                    Assert.True(Ui.WaitFor(() => reading.Text.EndsWith("mW")), reading.Text);
+
+                    meter.Dispose();
+                    Ui.Answer(DialogResult.Retry, DialogResult.Ignore);
+                    Assert.True(Ui.WaitFor(() => Ui.Messages.Count == 2, 40000));
+                    Ui.Pump(1500);
+                    Assert.Equal(2, Ui.Messages.Count);
+                    Assert.False(sensor.IsDisposed);
+                    Assert.Equal("IDLE", Ui.Get<object>(sensor, "ConnectState").ToString());
+                    Assert.False(Ui.Get<Timer>(sensor, "TimerStartMeasuremen").Enabled);
+
+                    sensor.Close();
+                    string log = File.ReadAllText(Path.Combine(MainWindow.DataFolder, "ADR_" + meter.Address.Replace('.', '_') + ".log"));
+                    Assert.Equal(new[] { "1", "2", "3", "1", "2", "3" },
+                        Regex.Matches(log, @"try Auto Reconnect (\d+)").Cast<Match>().Select(m => m.Groups[1].Value));
+                });
+            }
+        }
+    }
+}
