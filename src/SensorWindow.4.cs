@@ -1206,6 +1206,9 @@ namespace SelsaRa
             // ConnectState is set to IDLE first, so a timer tick during closing does not start a
             // reconnect. Disconnect with "QU" is sent before the graph window closes.
             CloseFilesAndDisconnect(true);
+            // A command of the disconnect that fails on a lost link re-arms the reconnect; the
+            // closed window leaves it again at the next tick.
+            ConnectState = RenewConnectiontSate.IDLE;
             if (GraphsChartOpenned)
                 GraphsChart.Close();
         }
