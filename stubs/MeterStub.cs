@@ -298,7 +298,8 @@ namespace MeterStub
                     }
                 }
                 sent = now;
-                if (freqDue && mode == 2) text.Append("*x FREQ " + f.ToString("0.0", Inv) + "\n");
+                // The frequency line carries a reading too: the program prints its first field.
+                if (freqDue && mode == 2) text.Append("*" + (value * (1 + 0.02 * (2 * r.NextDouble() - 1))).ToString("+0.000E0;-0.000E0", Inv) + " FREQ " + f.ToString("0.0", Inv) + "\n");
                 if (freqDue && mode == 4) Record(rec, 10, Stamp(DateTime.Now), BitConverter.GetBytes((float)f));
                 byte[] data = Latin1.GetBytes(text.ToString());
                 if (rec.Count > 0)
