@@ -25,7 +25,8 @@ namespace MeterStub
         const int FlashSize = 0x40000;
 
         readonly string ip = "127.0.0.2", serialName = "COM9", serialDev = "/dev/ttyUSB9", flashFile;
-        readonly int port = 23, udpPort = 11000;
+        readonly int port = 23;
+        const int UdpPort = 11000;
         TcpListener listener;
         Socket udp, udpBroadcast;
         Pty pty;
@@ -33,7 +34,7 @@ namespace MeterStub
         readonly List<Link> links = new List<Link>();
         readonly List<Thread> threads = new List<Thread>();
 
-        /// <summary>Options as on the command line: --ip --port --udp-port --serial --serial-dev
+        /// <summary>Options as on the command line: --ip --port --serial --serial-dev
         /// --class --version --new-version --head --value --flash.</summary>
         public Meter(string[] args)
         {
@@ -50,7 +51,6 @@ namespace MeterStub
                 {
                     case "--ip": ip = v; break;
                     case "--port": port = int.Parse(v, Inv); break;
-                    case "--udp-port": udpPort = int.Parse(v, Inv); break;
                     case "--serial": serialName = v; break;
                     case "--serial-dev": serialDev = v; break;
                     case "--class": cls = v.ToUpperInvariant(); break;
@@ -72,9 +72,6 @@ namespace MeterStub
             InitState();
         }
 
-        /// <summary>The telnet port actually listened on (useful with --port 0).</summary>
-        public int Port { get; private set; }
-
         /// <summary>Where the meter listens, for the log line.</summary>
         public string Where { get; private set; }
 
@@ -83,23 +80,16 @@ namespace MeterStub
         {
             var where = new List<string>();
             var addr = IPAddress.Parse(ip);
-            if (port >= 0)
-            {
-                listener = new TcpListener(addr, port);
-                listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                listener.Start();
-                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                where.Add("telnet " + ip + ":" + Port);
-                Run(AcceptLoop);
-            }
-            if (udpPort > 0)
-            {
-                udp = UdpSocket(new IPEndPoint(addr, udpPort));
-                udpBroadcast = UdpSocket(new IPEndPoint(IPAddress.Parse("127.255.255.255"), udpPort));
-                where.Add("udp " + ip + ":" + udpPort + " and 127.255.255.255:" + udpPort);
-                Run(() => UdpLoop(udp));
-                Run(() => UdpLoop(udpBroadcast));
-            }
+            listener = new TcpListener(addr, port);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            listener.Start();
+            where.Add("telnet " + ip + ":" + port);
+            Run(AcceptLoop);
+            udp = UdpSocket(new IPEndPoint(addr, UdpPort));
+            udpBroadcast = UdpSocket(new IPEndPoint(IPAddress.Parse("127.255.255.255"), UdpPort));
+            where.Add("udp " + ip + ":" + UdpPort + " and 127.255.255.255:" + UdpPort);
+            Run(() => UdpLoop(udp));
+            Run(() => UdpLoop(udpBroadcast));
             var names = new[] { serialName, serialDev }.Where(n => n != "none").ToList();
             if (names.Count > 0)
             {
