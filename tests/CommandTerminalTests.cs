@@ -10,44 +10,36 @@ namespace DalviTor.Tests
         [Fact]
         public void TypedCommandShowsTheReplyAndTestModeSendsItOverUdp()
         {
-            bool debug = GlobalFunctions.DebugModeEn;
-            try
+            using (TestMeter meter = new TestMeter())
             {
-                using (TestMeter meter = new TestMeter())
+                Ui.Run(() =>
                 {
-                    Ui.Run(() =>
-                    {
-                        MainWindow main = new MainWindow();
-                        main.Show();
-                        GlobalFunctions.DebugModeEn = true;
-                        SensorWindow sensor = meter.Connect(main);
-                        TextBox command = Ui.Get<TextBox>(sensor, "CommandStringTextBox");
-                        Label reply = Ui.Get<Label>(sensor, "CommandReply");
+                    MainWindow main = new MainWindow();
+                    main.Show();
+                    GlobalFunctions.DebugModeEn = true;
+                    SensorWindow sensor = meter.Connect(main);
+                    TextBox command = Ui.Get<TextBox>(sensor, "CommandStringTextBox");
+                    Label reply = Ui.Get<Label>(sensor, "CommandReply");
 
-                        command.Text = "DN";
-                        Ui.Click(sensor, "SendCommButton");
-                        Assert.Equal(meter.Meter.Handle("DN") + "\r", reply.Text);
-                        command.Text = "VE";
-                        typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
-                            .Invoke(command, new object[] { new KeyEventArgs(Keys.Return) });
-                        Assert.Equal("*EA1.20\r", reply.Text);
+                    command.Text = "DN";
+                    Ui.Click(sensor, "SendCommButton");
+                    Assert.Equal(meter.Meter.Handle("DN") + "\r", reply.Text);
+                    command.Text = "VE";
+                    typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(command, new object[] { new KeyEventArgs(Keys.Return) });
+                    Assert.Equal("*EA1.20\r", reply.Text);
 
-                        // The UDP send is asynchronous: Send shows the last datagram received
-                        // (the whole reply, with its line end), which may be the previous one.
-                        sensor.UDP_CommandEnCheckBox.Checked = true;
-                        Assert.True(sensor.UDP_CommandEnCheckBox.Checked);
-                        command.Text = "DN";
-                        Ui.Click(sensor, "SendCommButton");
-                        Ui.Pump(500);
-                        Ui.Click(sensor, "SendCommButton");
-                        Assert.Equal(meter.Meter.Handle("DN") + "\r\n", reply.Text);
-                        Assert.Empty(Ui.Messages);
-                    });
-                }
-            }
-            finally
-            {
-                GlobalFunctions.DebugModeEn = debug;
+                    // The UDP send is asynchronous: Send shows the last datagram received
+                    // (the whole reply, with its line end), which may be the previous one.
+                    sensor.UDP_CommandEnCheckBox.Checked = true;
+                    Assert.True(sensor.UDP_CommandEnCheckBox.Checked);
+                    command.Text = "DN";
+                    Ui.Click(sensor, "SendCommButton");
+                    Ui.Pump(500);
+                    Ui.Click(sensor, "SendCommButton");
+                    Assert.Equal(meter.Meter.Handle("DN") + "\r\n", reply.Text);
+                    Assert.Empty(Ui.Messages);
+                });
             }
         }
     }

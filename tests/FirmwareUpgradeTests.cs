@@ -98,7 +98,6 @@ namespace DalviTor.Tests
         [Fact]
         public void FirmwareLinesCarryWordsAndChecksumPadTheLastLineAndMarkErasedLines()
         {
-            bool debug = GlobalFunctions.DebugModeEn;
             try
             {
                 Ui.Run(() =>
@@ -124,7 +123,6 @@ namespace DalviTor.Tests
             }
             finally
             {
-                GlobalFunctions.DebugModeEn = debug;
                 File.Delete(FirmwareFile);
             }
         }

@@ -76,32 +76,24 @@ namespace DalviTor.Tests
         [Fact]
         public void AboutShowsNameAndVersionAndItsBoxSwitchesTestMode()
         {
-            bool debug = GlobalFunctions.DebugModeEn;
-            try
+            Ui.Run(() =>
             {
-                Ui.Run(() =>
+                GlobalFunctions.DebugModeEn = false;
+                MainWindow main = new MainWindow();
+                main.Show();
+                string name = null, version = null;
+                Ui.When<AboutMainWindow>(about =>
                 {
-                    GlobalFunctions.DebugModeEn = false;
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    string name = null, version = null;
-                    Ui.When<AboutMainWindow>(about =>
-                    {
-                        name = Ui.Get<Label>(about, "AppNameHeader").Text;
-                        version = Ui.Get<Label>(about, "VersionNumLabel").Text;
-                        Ui.Get<CheckBox>(about, "checkBoxTestMode").Checked = true;
-                        Ui.Click(about, "CloseAboutButton");
-                    });
-                    Ui.Click(main, "AboutMenuItem");
-                    Assert.Equal("DalviTor", name);
-                    Assert.Equal("Version : 1.20", version);
-                    Assert.True(GlobalFunctions.DebugModeEn);
+                    name = Ui.Get<Label>(about, "AppNameHeader").Text;
+                    version = Ui.Get<Label>(about, "VersionNumLabel").Text;
+                    Ui.Get<CheckBox>(about, "checkBoxTestMode").Checked = true;
+                    Ui.Click(about, "CloseAboutButton");
                 });
-            }
-            finally
-            {
-                GlobalFunctions.DebugModeEn = debug;
-            }
+                Ui.Click(main, "AboutMenuItem");
+                Assert.Equal("DalviTor", name);
+                Assert.Equal("Version : 1.20", version);
+                Assert.True(GlobalFunctions.DebugModeEn);
+            });
         }
 
         [Fact]

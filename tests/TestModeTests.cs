@@ -12,38 +12,30 @@ namespace DalviTor.Tests
         [Fact]
         public void AboutFromASensorWindowShowsTheMeterTextAndItsBoxShowsTheDebugTools()
         {
-            bool debug = GlobalFunctions.DebugModeEn;
-            try
+            using (TestMeter meter = new TestMeter())
             {
-                using (TestMeter meter = new TestMeter())
+                Ui.Run(() =>
                 {
-                    Ui.Run(() =>
+                    MainWindow main = new MainWindow();
+                    main.Show();
+                    SensorWindow sensor = meter.Connect(main);
+                    Assert.False(sensor.DebugTestGroupBox.Visible);
+                    string text = null;
+                    Ui.When<AboutMainWindow>(about =>
                     {
-                        MainWindow main = new MainWindow();
-                        main.Show();
-                        SensorWindow sensor = meter.Connect(main);
-                        Assert.False(sensor.DebugTestGroupBox.Visible);
-                        string text = null;
-                        Ui.When<AboutMainWindow>(about =>
-                        {
-                            text = Ui.Get<Label>(about, "SensorNameLabel").Text;
-                            Ui.Get<CheckBox>(about, "checkBoxTestMode").Checked = true;
-                            Ui.Click(about, "CloseAboutButton");
-                        });
-                        Ui.Click(sensor, "MyAboutMenu");
-                        Assert.True(Ui.WaitFor(() => text != null && Ui.Find<AboutMainWindow>() == null));
-                        string n = meter.Address.Split('.')[3];
-                        // Telnet replies keep their "\r", so the serial number carries one.
-                        Assert.Equal("LabMeter" + n + " (S/N:7000" + n + ") (F/W:1.20) \nAddress: " + meter.Address + " \nSensor: T30-TH (S/N: 3000" + n + ")", text.Replace("\r", ""));
-                        Assert.True(GlobalFunctions.DebugModeEn);
-                        sensor.Close();
-                        Assert.True(meter.Connect(main).DebugTestGroupBox.Visible);
+                        text = Ui.Get<Label>(about, "SensorNameLabel").Text;
+                        Ui.Get<CheckBox>(about, "checkBoxTestMode").Checked = true;
+                        Ui.Click(about, "CloseAboutButton");
                     });
-                }
-            }
-            finally
-            {
-                GlobalFunctions.DebugModeEn = debug;
+                    Ui.Click(sensor, "MyAboutMenu");
+                    Assert.True(Ui.WaitFor(() => text != null && Ui.Find<AboutMainWindow>() == null));
+                    string n = meter.Address.Split('.')[3];
+                    // Telnet replies keep their "\r", so the serial number carries one.
+                    Assert.Equal("LabMeter" + n + " (S/N:7000" + n + ") (F/W:1.20) \nAddress: " + meter.Address + " \nSensor: T30-TH (S/N: 3000" + n + ")", text.Replace("\r", ""));
+                    Assert.True(GlobalFunctions.DebugModeEn);
+                    sensor.Close();
+                    Assert.True(meter.Connect(main).DebugTestGroupBox.Visible);
+                });
             }
         }
 
@@ -133,7 +125,6 @@ namespace DalviTor.Tests
         /// <summary>Runs body as Ui.Run does, with test.test in the working folder (the program's test mode).</summary>
         private static void InTestMode(Action body)
         {
-            bool debug = GlobalFunctions.DebugModeEn;
             File.WriteAllText("test.test", "");
             try
             {
@@ -142,7 +133,6 @@ namespace DalviTor.Tests
             finally
             {
                 File.Delete("test.test");
-                GlobalFunctions.DebugModeEn = debug;
             }
         }
     }

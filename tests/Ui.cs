@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
+using SelsaRa;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -50,7 +51,7 @@ namespace DalviTor.Tests
         }
 
         /// <summary>
-        /// Runs body on the UI thread, then closes every window it left open.
+        /// Runs body on the UI thread, then closes every window it left open and leaves test mode.
         /// </summary>
         public static void Run(Action body)
         {
@@ -71,6 +72,8 @@ namespace DalviTor.Tests
                 foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList())
                     form.Close();
                 Pump(300);
+                // The next test starts outside test mode, as the program does without test.test.
+                GlobalFunctions.DebugModeEn = false;
             });
             if (failure != null)
                 ExceptionDispatchInfo.Capture(failure).Throw();
