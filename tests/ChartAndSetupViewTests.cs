@@ -17,9 +17,7 @@ namespace DalviTor.Tests
             {
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     Button open = Ui.Get<Button>(sensor, "OpenChartButton");
                     open.PerformClick();
                     Assert.False(open.Enabled);
@@ -44,9 +42,7 @@ namespace DalviTor.Tests
             {
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     string setup = null;
                     Ui.When<SensorSetupDisplayView>(view =>
                     {

@@ -17,9 +17,7 @@ namespace DalviTor.Tests
                 Chart chart = null;
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     Label reading = Ui.Get<Label>(sensor, "MeasurementValueLabel");
                     Assert.True(Ui.WaitFor(() => reading.Text.StartsWith("1.")), reading.Text);
                     Ui.Click(sensor, "OpenChartButton");

@@ -23,9 +23,7 @@ namespace DalviTor.Tests
                 {
                     Ui.Run(() =>
                     {
-                        MainWindow main = new MainWindow();
-                        main.Show();
-                        SensorWindow sensor = meter.Connect(main);
+                        SensorWindow sensor = meter.Connect();
                         // The last line is partial; line 10 is all 0xFF, skipped with a new FA after it.
                         byte[] image = Image(1000, 10);
                         Ui.Click(sensor, "firmwareUpgradeToolStripMenuItem");
@@ -50,9 +48,7 @@ namespace DalviTor.Tests
                 {
                     Ui.Run(() =>
                     {
-                        MainWindow main = new MainWindow();
-                        main.Show();
-                        SensorWindow sensor = meter.Connect(main);
+                        SensorWindow sensor = meter.Connect();
                         Assert.StartsWith("Found new firmware version!", Ui.Messages[0]);
                         CheckUpgraded(meter, sensor, image);
                     });

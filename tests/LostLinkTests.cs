@@ -19,9 +19,7 @@ namespace DalviTor.Tests
             {
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     Label reading = Ui.Get<Label>(sensor, "MeasurementValueLabel");
                     Assert.True(Ui.WaitFor(() => reading.Text.StartsWith("1.")), reading.Text);
 
@@ -54,9 +52,7 @@ namespace DalviTor.Tests
             {
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     Label reading = Ui.Get<Label>(sensor, "MeasurementValueLabel");
                     Assert.True(Ui.WaitFor(() => reading.Text.EndsWith("mW")), reading.Text);
 

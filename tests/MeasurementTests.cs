@@ -20,9 +20,7 @@ namespace DalviTor.Tests
                     File.WriteAllText(logs + "_" + i + ".csv", "old" + i);
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     Label reading = Ui.Get<Label>(sensor, "MeasurementValueLabel");
                     Label average = Ui.Get<Label>(sensor, "AveragePrintLabel");
                     Ui.Get<ComboBox>(sensor, "StatisticTimeChoiceComboBox").SelectedItem = "5";
@@ -48,9 +46,7 @@ namespace DalviTor.Tests
             {
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     ComboBox window = Ui.Get<ComboBox>(sensor, "StatisticTimeChoiceComboBox");
                     Label average = Ui.Get<Label>(sensor, "AveragePrintLabel");
                     foreach (string choice in new[] { "3600", "All samples" })

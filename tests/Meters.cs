@@ -29,6 +29,14 @@ namespace DalviTor.Tests
             return main.OpenSensorWindow(Address);
         }
 
+        /// <summary>Starts the program's main window and connects from it.</summary>
+        public SensorWindow Connect()
+        {
+            MainWindow main = new MainWindow();
+            main.Show();
+            return Connect(main);
+        }
+
         public void Dispose()
         {
             Meter.Dispose();

@@ -104,9 +104,7 @@ namespace DalviTor.Tests
                 File.Delete("AllRangeNoiseTest.csv");
                 InTestMode(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     sensor.TurboUpgradeCheckBox.Checked = true;
                     meter.Meter.Handle("WR 7");
                     Button noise = Ui.Get<Button>(sensor, "TestNoiseButton");

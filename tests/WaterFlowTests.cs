@@ -20,9 +20,7 @@ namespace DalviTor.Tests
             {
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     Label power = Ui.Get<Label>(sensor, "MeasurementValueLabel");
                     Label temperature = Ui.Get<Label>(sensor, "AdditionalData1"), outlet = Ui.Get<Label>(sensor, "AdditionalData2");
                     Label flow = Ui.Get<Label>(sensor, "AdditionalData3");
@@ -73,9 +71,7 @@ namespace DalviTor.Tests
             {
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     Label power = Ui.Get<Label>(sensor, "MeasurementValueLabel");
                     Assert.True(Ui.WaitFor(() => power.Text.EndsWith("kW")), power.Text);
                     Assert.Equal(Color.Red, power.ForeColor);

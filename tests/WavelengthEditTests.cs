@@ -16,9 +16,7 @@ namespace DalviTor.Tests
             {
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     ComboBox choice = Ui.Get<ComboBox>(sensor, "WavelengthsChoiceComboBox");
 
                     ModifyWL add = Choose(choice, "Add...");

@@ -14,9 +14,7 @@ namespace DalviTor.Tests
             {
                 Ui.Run(() =>
                 {
-                    MainWindow main = new MainWindow();
-                    main.Show();
-                    SensorWindow sensor = meter.Connect(main);
+                    SensorWindow sensor = meter.Connect();
                     Button startStop = Ui.Get<Button>(sensor, "StartStopButton");
 
                     ZeroingForm zeroing = Open(sensor);
