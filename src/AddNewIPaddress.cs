@@ -214,9 +214,8 @@ namespace SelsaRa
         int IP3 = Convert.ToUInt16(IP3_ComboBox.Text);
         if (IP0 <= 255 && IP1 <= 255 && IP2 <= 255 && IP3 <= 255)
         {
-          // The raw texts are joined, so an entry like "007" is kept as typed rather than
-          // normalised to "7".
-          NewIP = IP0_ComboBox.Text + "." + IP1_ComboBox.Text + "." + IP2_ComboBox.Text + "." + IP3_ComboBox.Text;
+          // The validated numbers are joined, so an entry like "007" is listed as "7".
+          NewIP = IP0 + "." + IP1 + "." + IP2 + "." + IP3;
           AddIP = true;
         }
         else

@@ -227,12 +227,19 @@ namespace SelsaRa
         }
 
         /// <summary>
-        /// The form is closed first, then the owner re-reads its wavelength list and restarts
-        /// measurement. This also runs on Cancel.
+        /// The form is closed first, then ModifyWL_FormClosed has the owner re-read its wavelength
+        /// list and restart measurement. This also runs on Cancel.
         /// </summary>
         private void CloseModifyForm()
         {
             this.Close();
+        }
+
+        /// <summary>
+        /// Runs once on every close, by OK, Cancel or the close box.
+        /// </summary>
+        private void ModifyWL_FormClosed(object sender, FormClosedEventArgs e)
+        {
             tmpSWT.ReadWavelengths();
             tmpSWT.StartMeasurementFunc();
         }
@@ -439,6 +446,7 @@ namespace SelsaRa
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "ModifyWL";
             this.Text = "ModifyWL";
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.ModifyWL_FormClosed);
             this.WavelengthGroupBox.ResumeLayout(false);
             this.WavelengthGroupBox.PerformLayout();
             this.RemoveWantedWL_GroupBox.ResumeLayout(false);

@@ -189,10 +189,9 @@ namespace SelsaRa
                     if (ConnState2)
                         ConnState1 = CheckConnection_HP();
 
-                    // The window is given up only when both the reconnect and the second check
-                    // fail; if the reconnect succeeds but the check still fails, execution
-                    // continues with res true.
-                    if (ConnState1 == false && ConnState2 == false)
+                    // The window is given up when the second check fails, whether or not the
+                    // reconnect succeeded.
+                    if (ConnState1 == false)
                     {
                         String Msg = "Mivelin device not responding";
                         if (MainWindow.GlobalLogFile != null) MainWindow.GlobalLogFile.WriteLine(Msg);
@@ -408,7 +407,7 @@ namespace SelsaRa
 
         /// <summary>
         /// Runs on a thread pool thread. Each datagram overwrites UDP_ReplyText, so only the latest
-        /// reply is kept.
+        /// reply is kept, and UDP_CommnadReplyPrint shows it on the UI thread.
         /// </summary>
         private void UDP_Receive(IAsyncResult ar)
         {
@@ -419,6 +418,7 @@ namespace SelsaRa
                 //the amount of data actually received is passed into the method 
                 // so you know how much info is in there. 
                 UDP_ReplyText = Encoding.Default.GetString(byteData, 0, numberOfBytesReceived);
+                BeginInvoke(new MethodInvoker(UDP_CommnadReplyPrint));
 
                 // A fresh buffer is posted for the next receive, so the decoded text never shares
                 // storage with the next datagram.

@@ -169,6 +169,8 @@ namespace SelsaRa
             {
                 result = ComPortConn.ComPortEnable(DeviceInterfaceAddress, true, ErrMesEn);
             }
+            // The link is back: SensorDisconnect stopped the file flush.
+            if (result) TimerFileFlush.Start();
             return result;
         }
 
@@ -415,15 +417,16 @@ namespace SelsaRa
                         SensorBufferFile.Write(GlobalFunctions.DateTimeString() + "Try Reconnect");
                     }
                     MeasurementTimerAct(false, 0);
+                    // The device state is saved once, when the link is lost, since the first
+                    // attempt's disconnect stops measuring; CheckDevice resumes measurement after
+                    // any attempt or a Retry only if it was running.
+                    tmpDS = deviceSt;
                     ConnectState = RenewConnectiontSate.TryAutoReconnect;
                     InformationPopMessageStart("Connection problem," + "\n" + "try reconnect", true);
                     MeasurementTimerAct(true, TimeInterval);
                     break; ;
                 case RenewConnectiontSate.TryAutoReconnect:
                     MeasurementTimerAct(false, 0);
-                    // The device state is saved before disconnecting, so CheckDevice can resume
-                    // measurement only if it was running.
-                    tmpDS = deviceSt;
                     SensorDisconnect(true);
                     // ReconnectProcedure returns the next state. The timer is re-armed whatever it
                     // returns.
@@ -515,7 +518,7 @@ namespace SelsaRa
                             FUC.FirmwarUpgradeStateMachine();
                             break;
                         case DeviceState.Measurement:
-                            if (currentSensor.CurrentUnit == GlobalFunctions.MeasurementUnit.POWER)
+                            if (currentSensor.CurrentUnit == GlobalFunctions.MeasurementUnit.POWER || currentSensor.CurrentUnit == GlobalFunctions.MeasurementUnit.RAW || currentSensor.CurrentUnit == GlobalFunctions.MeasurementUnit.AMPS)
                             {
                                 // TimeInterval is reused here as the argument for the power read,
                                 // not the retry period.

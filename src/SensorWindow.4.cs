@@ -66,7 +66,8 @@ namespace SelsaRa
             // The Send button and the double-click on the command box are unhooked while a command
             // is in flight, so a click cannot start a second command on the same link. Every
             // return path must hook them back, as the early return in the continuous-mode block
-            // and the final return both do.
+            // and the final return both do; each unhooks first, so a nested call or the Send
+            // click hooking them back too leaves each hooked once.
             SendCommButton.Click -= new System.EventHandler(this.SendCommandButton_Click);
             this.CommandStringTextBox.DoubleClick -= new System.EventHandler(this.SendCommandButton_Click);
 
@@ -124,6 +125,8 @@ namespace SelsaRa
 
                         }
                         ANS = OutPrintCommand;
+                        SendCommButton.Click -= new System.EventHandler(this.SendCommandButton_Click);
+                        this.CommandStringTextBox.DoubleClick -= new System.EventHandler(this.SendCommandButton_Click);
                         SendCommButton.Click += new System.EventHandler(this.SendCommandButton_Click);
                         this.CommandStringTextBox.DoubleClick += new System.EventHandler(this.SendCommandButton_Click);
                         return false;
@@ -269,6 +272,8 @@ namespace SelsaRa
             }
 
             CommandProcedureAct = false;
+            SendCommButton.Click -= new System.EventHandler(this.SendCommandButton_Click);
+            this.CommandStringTextBox.DoubleClick -= new System.EventHandler(this.SendCommandButton_Click);
             SendCommButton.Click += new System.EventHandler(this.SendCommandButton_Click);
             this.CommandStringTextBox.DoubleClick += new System.EventHandler(this.SendCommandButton_Click);
             // Returns false for any CommandError other than AllOk, including connection and
@@ -391,7 +396,8 @@ namespace SelsaRa
                         UDP_Socket.BeginSendTo(buf, 0, buf.Length, SocketFlags.None, UDP_EndPoint, UDP_Send, null);
 
                         // The send is asynchronous, so this shows whatever UDP_ReplyText holds
-                        // now, which may be the reply to an earlier command.
+                        // now, which may be the reply to an earlier command, until UDP_Receive
+                        // shows this command's reply.
                         CommandReply.Text = UDP_ReplyText;
                     }
                     catch { }
@@ -405,6 +411,8 @@ namespace SelsaRa
             }
 
             this.SendCommButton.Enabled = true;
+            this.SendCommButton.Click -= new System.EventHandler(this.SendCommandButton_Click);
+            this.CommandStringTextBox.DoubleClick -= new System.EventHandler(this.SendCommandButton_Click);
             this.SendCommButton.Click += new System.EventHandler(this.SendCommandButton_Click);
             this.CommandStringTextBox.DoubleClick += new System.EventHandler(this.SendCommandButton_Click);
         }
@@ -1006,9 +1014,10 @@ namespace SelsaRa
                 SetMeasurementValueButton.Text = "Offset";
                 SetMeasurementValueButton.Visible = true;
                 SetMeasurementValueButton.Enabled = true;
-                // For the WM type the Set button is rewired to the temperature-offset handler.
-                // SetEnergy does not rewire it back.
+                // For the WM type the Set button is rewired to the temperature-offset handler,
+                // once however often SetPower runs. SetEnergy does not rewire it back.
                 this.SetMeasurementValueButton.Click -= new System.EventHandler(this.SetMeasurementValueButton_Click);
+                this.SetMeasurementValueButton.Click -= new System.EventHandler(this.WMA_TemperatureOffsetChangeEvent);
                 this.SetMeasurementValueButton.Click += new System.EventHandler(this.WMA_TemperatureOffsetChangeEvent);
                 WM_GetTemperatureOffset();
 

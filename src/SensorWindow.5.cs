@@ -510,10 +510,11 @@ namespace SelsaRa
                 DateTime FirstReceiveTime = DateTime.Now;
                 DateTime LastReceiveTime = DateTime.Now;
 
-                // The loop runs on the UI thread and nothing in it pumps messages. Clearing
-                // TestSpeedFlag from the button is only seen if events get processed.
+                // The loop runs on the UI thread and handles events at each pass, so the rate is
+                // drawn and a second click on the button clears TestSpeedFlag and ends it.
                 while (TestSpeedFlag)
                 {
+                    Application.DoEvents();
                     TelnetConn.ParseTelnet(HPrecBuffer);
                     int LengthOfStr = HPrecBuffer.Length;
                     if (startflag == false)
@@ -560,6 +561,8 @@ namespace SelsaRa
                         }
                     }
                 }
+                // The speed window has no control box, so it is closed when the test ends.
+                SpeedTestWindow.Close();
             }
         }
         
@@ -1138,9 +1141,10 @@ namespace SelsaRa
         {
             BH_ON = !BH_ON;
             // Reads the socket and throws the data away while BH_ON is set. This loop also runs on
-            // the UI thread without pumping messages.
+            // the UI thread and handles events, so a second click clears BH_ON.
             while (BH_ON)
             {
+                Application.DoEvents();
                 List<byte> RecBufferFromTCPsocket = new List<byte>();
                 TelnetConn.ParseRAW_tcp(RecBufferFromTCPsocket);
                 if (RecBufferFromTCPsocket.Count > 0)

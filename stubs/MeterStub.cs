@@ -840,7 +840,7 @@ namespace MeterStub
             double tin = TempIn(), flow = Flow();
             double tout = tin + value / (flow / 60 * 4186) + SensorMismatch() - tempOffset / 1000.0;
             string F(double v) => v.ToString("0.000", Inv);
-            var w = new[] { F(tin), F(tout), F(flow), E(Noisy(value, 0.01)), F((tin + tout) / 2), F(tin),
+            var w = new[] { F(tin), F(tout), F(flow), E(Noisy(value, 0.01)), F(tin), F(tin),
                 rnd.Next(0, 5).ToString(Inv), F(tout), F(Noisy(0.012, 0.2)), "1000" }.ToList();
             if (version > 1.03) w.Add(F(flow));
             w.Add("1");

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using SelsaRa;
 using Xunit;
@@ -29,16 +31,21 @@ namespace DalviTor.Tests
                         .Invoke(command, new object[] { new KeyEventArgs(Keys.Return) });
                     Assert.Equal("*EA1.20\r", reply.Text);
 
-                    // The UDP send is asynchronous: Send shows the last datagram received
-                    // (the whole reply, with its line end), which may be the previous one.
+                    // Each Send reaches the meter once.
+                    command.Text = "RR";
+                    Ui.Click(sensor, "SendCommButton");
+                    Ui.Click(sensor, "SendCommButton");
+
+                    // The UDP reply (the whole datagram, with its line end) shows once it arrives.
                     sensor.UDP_CommandEnCheckBox.Checked = true;
                     Assert.True(sensor.UDP_CommandEnCheckBox.Checked);
                     command.Text = "DN";
                     Ui.Click(sensor, "SendCommButton");
-                    Ui.Pump(500);
-                    Ui.Click(sensor, "SendCommButton");
-                    Assert.Equal(meter.Meter.Handle("DN") + "\r\n", reply.Text);
+                    Assert.True(Ui.WaitFor(() => reply.Text == meter.Meter.Handle("DN") + "\r\n", 3000), reply.Text);
                     Assert.Empty(Ui.Messages);
+                    sensor.Close();
+                    string log = File.ReadAllText(Path.Combine(MainWindow.DataFolder, "ADR_" + meter.Address.Replace('.', '_') + ".log"));
+                    Assert.Equal(2, Regex.Matches(log, @",\$RR\[CR\]\r?$", RegexOptions.Multiline).Count);
                 });
             }
         }

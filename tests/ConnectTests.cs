@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using SelsaRa;
 using Xunit;
@@ -34,11 +36,16 @@ namespace DalviTor.Tests
         }
 
         [Fact]
-        public void NoMeterBootModeAndANewerFirmwareFileEachGiveTheirMessage()
+        public void NoMeterASilentMeterBootModeAndANewerFirmwareFileEachGiveTheirMessage()
         {
             // "IP not responding!" needs an address that doesn't answer ping, which loopback can't give.
             TestMeter gone = new TestMeter();
             gone.Dispose();
+            // A silent meter takes the telnet connection and never answers.
+            TestMeter silent = new TestMeter();
+            silent.Dispose();
+            TcpListener listener = new TcpListener(IPAddress.Parse(silent.Address), 23);
+            listener.Start();
             string firmware = Path.Combine("Firmware", "EA1A121.bin");
             using (TestMeter boot = new TestMeter())
             using (TestMeter old = new TestMeter())
@@ -71,11 +78,16 @@ namespace DalviTor.Tests
                         Assert.Equal(4, Ui.Messages.Count);
                         Assert.StartsWith("Found new firmware version!", Ui.Messages[3]);
                         Assert.False(old.Meter.BootMode);
+
+                        Assert.Null(silent.Connect(main));
+                        Assert.Equal(5, Ui.Messages.Count);
+                        Assert.Equal("Mivelin device not responding", Ui.Messages[4]);
                     });
                 }
                 finally
                 {
                     File.Delete(firmware);
+                    listener.Stop();
                 }
             }
         }

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using MeterStub;
 using SelsaRa;
 using Xunit;
 
@@ -11,11 +10,9 @@ namespace DalviTor.Tests
     public class LostLinkTests
     {
         [Fact]
-        public void LostLinkReconnectsByItselfAndAMeterThatStaysAwayIsAskedAboutAndAbortCloses()
+        public void LostLinkReconnectsByItselfRetryWithTheMeterBackResumesAndAbortCloses()
         {
-            TestMeter meter = new TestMeter();
-            Meter back = null;
-            try
+            using (TestMeter meter = new TestMeter())
             {
                 Ui.Run(() =>
                 {
@@ -24,24 +21,26 @@ namespace DalviTor.Tests
                     Assert.True(Ui.WaitFor(() => reading.Text.StartsWith("1.")), reading.Text);
 
                     // The meter restarts on the same address, now reading 4.5 mW.
-                    meter.Dispose();
-                    back = new Meter(new[] { "--ip", meter.Address, "--serial", "none", "--serial-dev", "none", "--value", "4.5E-3" });
-                    back.Start();
+                    meter.Restart("--value", "4.5E-3");
                     Assert.True(Ui.WaitFor(() => reading.Text.StartsWith("4.") && reading.Text.EndsWith("mW"), 20000), reading.Text);
                     Assert.Empty(Ui.Messages);
 
-                    back.Dispose();
+                    // Away through the three tries, back for Retry: measuring and the file flush resume.
+                    meter.Meter.Dispose();
+                    Label status = Ui.Get<Label>(sensor, "CommandTexLabel");
+                    Assert.True(Ui.WaitFor(() => status.Text.EndsWith("try Auto Reconnect 3"), 20000), status.Text);
+                    meter.Restart("--value", "7.5E-3");
+                    Ui.Answer(DialogResult.Retry);
+                    Assert.True(Ui.WaitFor(() => reading.Text.StartsWith("7.") && reading.Text.EndsWith("mW"), 20000), reading.Text);
+                    Assert.Equal("Stop", Ui.Get<Button>(sensor, "StartStopButton").Text);
+                    Assert.True(Ui.Get<Timer>(sensor, "TimerFileFlush").Enabled);
+
+                    meter.Meter.Dispose();
                     Ui.Answer(DialogResult.Abort);
                     Assert.True(Ui.WaitFor(() => sensor.IsDisposed, 30000));
-                    Assert.Equal(new[] { "Lost connection : " + meter.Address }, Ui.Messages);
+                    Assert.Equal(new[] { "Lost connection : " + meter.Address, "Lost connection : " + meter.Address }, Ui.Messages);
                     Assert.Null(Ui.Find<SensorWindow>());
                 });
-            }
-            finally
-            {
-                meter.Dispose();
-                if (back != null)
-                    back.Dispose();
             }
         }
 

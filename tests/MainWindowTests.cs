@@ -63,12 +63,12 @@ namespace DalviTor.Tests
                     Ui.When<AddNewIPaddress>(dialog =>
                     {
                         Ui.Get<ComboBox>(dialog, "IP0_ComboBox").Text = first;
-                        Ui.Get<ComboBox>(dialog, "IP3_ComboBox").Text = "7";
+                        Ui.Get<ComboBox>(dialog, "IP3_ComboBox").Text = "010";
                         Ui.Click(dialog, "AddNewIP");
                     });
                     Ui.Click(main, "AddIPButton");
                 }
-                Assert.Equal(new[] { "127.0.0.7" }, list.Items.Cast<object>().Select(item => item.ToString()).Where(item => item != "fake"));
+                Assert.Equal(new[] { "127.0.0.10" }, list.Items.Cast<object>().Select(item => item.ToString()).Where(item => item != "fake"));
                 Assert.Equal(new[] { "Bad IP", "Bad IP" }, Ui.Messages);
             });
         }

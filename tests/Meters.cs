@@ -14,11 +14,19 @@ namespace DalviTor.Tests
         private static int NextHost = 10;
 
         public readonly string Address;
-        public readonly Meter Meter;
+        public Meter Meter { get; private set; }
 
         public TestMeter(params string[] options)
         {
             Address = "127.0.0." + NextHost++;
+            Restart(options);
+        }
+
+        /// <summary>Starts the meter with these options, stopping the running one first, as a meter switched off and on.</summary>
+        public void Restart(params string[] options)
+        {
+            if (Meter != null)
+                Meter.Dispose();
             Meter = new Meter(new[] { "--ip", Address, "--serial", "none", "--serial-dev", "none" }.Concat(options).ToArray());
             Meter.Start();
         }

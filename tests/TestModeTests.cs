@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using SelsaRa;
 using Xunit;
@@ -118,6 +119,74 @@ namespace DalviTor.Tests
                 Assert.Equal(Enumerable.Range(0, 16).Select(range => range.ToString()), rows.Skip(1).Select(row => row.Split(',')[0]));
                 Assert.All(rows.Skip(1), row => Assert.InRange(double.Parse(row.Split(',')[1]), 1.4E-3, 1.6E-3));
             }
+        }
+
+        [Fact]
+        public void RawAndAmpsReadLiveAndTheSpeedTestAndBlackHoleEachEndOnASecondClick()
+        {
+            using (TestMeter pyro = new TestMeter("--head", "PY", "--value", "1.2E-3"))
+            {
+                InTestMode(() =>
+                {
+                    SensorWindow sensor = pyro.Connect();
+                    Label reading = Ui.Get<Label>(sensor, "MeasurementValueLabel");
+                    foreach (string unit in new[] { "RAW", "AMPS" })
+                    {
+                        Ui.Get<RadioButton>(sensor, unit).Checked = true;
+                        Func<bool> inUnit = () => !reading.Text.EndsWith("J") && reading.Text.EndsWith("A") == (unit == "AMPS");
+                        Assert.True(Ui.WaitFor(inUnit, 8000), unit + ": " + reading.Text);
+                        string first = reading.Text;
+                        Assert.True(Ui.WaitFor(() => inUnit() && reading.Text != first, 8000), unit + ": " + reading.Text);
+                    }
+
+                    // While the speed test runs, a continuous mode streams; once a rate shows, the button is clicked again.
+                    string rate = null;
+                    Form speedWindow = null;
+                    System.Windows.Forms.Timer during = new System.Windows.Forms.Timer { Interval = 300 };
+                    during.Tick += (s, e) =>
+                    {
+                        speedWindow = Ui.Get<Form>(sensor, "SpeedTestWindow");
+                        if (sensor.currentSensor.CS_Mode == SensorWindow.ContinuousSendMode.NO_Continuous)
+                            Ui.Click(sensor, "StartCS_mode2_Button");
+                        else if (Ui.Get<Label>(sensor, "OnLneTestSpeedMessage").Text != "XXXXXX")
+                        {
+                            during.Stop();
+                            rate = Ui.Get<Label>(sensor, "OnLneTestSpeedMessage").Text;
+                            Ui.Click(sensor, "TestSpeedButton");
+                        }
+                    };
+                    during.Start();
+                    ClickUntilItEnds(sensor, "TestSpeedButton", "TestSpeedFlag");
+                    during.Stop();
+                    Assert.NotNull(rate);
+                    Assert.True(double.Parse(rate) > 0, rate);
+                    Assert.True(speedWindow.IsDisposed);
+
+                    bool clickedAgain = false;
+                    System.Windows.Forms.Timer later = new System.Windows.Forms.Timer { Interval = 500 };
+                    later.Tick += (s, e) =>
+                    {
+                        later.Stop();
+                        clickedAgain = true;
+                        Ui.Click(sensor, "BLACK_HOLE_button");
+                    };
+                    later.Start();
+                    ClickUntilItEnds(sensor, "BLACK_HOLE_button", "BH_ON");
+                    Assert.True(clickedAgain);
+                    Assert.Empty(Ui.Messages);
+                });
+            }
+        }
+
+        /// <summary>
+        /// Clicks a button whose loop runs until its flag is cleared; should the loop never handle
+        /// the second click, the flag is cleared after 20 s so that the test fails instead of hanging.
+        /// </summary>
+        private static void ClickUntilItEnds(SensorWindow sensor, string button, string flag)
+        {
+            FieldInfo field = typeof(SensorWindow).GetField(flag, BindingFlags.NonPublic | BindingFlags.Instance);
+            using (new System.Threading.Timer(_ => field.SetValue(sensor, false), null, 20000, System.Threading.Timeout.Infinite))
+                Ui.Click(sensor, button);
         }
 
         /// <summary>Runs body as Ui.Run does, with test.test in the working folder (the program's test mode).</summary>

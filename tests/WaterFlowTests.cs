@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using SelsaRa;
@@ -42,12 +43,19 @@ namespace DalviTor.Tests
                     Assert.Equal("*0", meter.Meter.Handle("OT"));
                     Assert.Equal("Offset\n0.00°C", offset.Text);
 
+                    // After a reconnect one click still switches the offset on, with one command.
+                    meter.Restart("--class", "WM", "--head", "WM", "--value", "400");
+                    Assert.True(Ui.WaitFor(() => Regex.IsMatch(power.Text, @"^(39\d|40\d)([.,]\d*)?W$"), 20000), power.Text);
+                    offset.PerformClick();
+                    Assert.InRange(int.Parse(meter.Meter.Handle("OT").Substring(1)), 1490, 1510);
+
                     Ui.Click(sensor, "StartStopButton");
                     Ui.Click(sensor, "calculatorToolStripMenuItem");
                     Calculator calculator = Ui.Find<Calculator>();
                     TextBox tIn = Ui.Get<TextBox>(calculator, "T_IN_TextBox"), tOut = Ui.Get<TextBox>(calculator, "T_OUT_TextBox");
                     TextBox rate = Ui.Get<TextBox>(calculator, "FlowTextBox");
                     Label result = Ui.Get<Label>(calculator, "PowerLabel");
+                    Assert.Equal(temperature.Text, tIn.Text + "°C");
                     Assert.Equal(outlet.Text, tOut.Text + "°C");
                     Assert.Equal(flow.Text, rate.Text + " l/m");
                     Assert.Equal((4186 * Number(rate.Text) / 60 * (Number(tOut.Text) - Number(tIn.Text))).ToString("0.00"), result.Text);
@@ -59,6 +67,9 @@ namespace DalviTor.Tests
                     Assert.Equal("Not a number", result.Text);
                     Assert.Equal(Color.Red, result.ForeColor);
                     Assert.Empty(Ui.Messages);
+                    sensor.Close();
+                    string log = File.ReadAllText(Path.Combine(MainWindow.DataFolder, "ADR_" + meter.Address.Replace('.', '_') + ".log"));
+                    Assert.Equal(3, Regex.Matches(log, @",\$OT (2|1 0)\[CR\]\r?$", RegexOptions.Multiline).Count);
                 });
             }
         }

@@ -48,6 +48,10 @@ namespace DalviTor.Tests
                     Assert.Equal(new[] { "10600", "532", "800", "Add...", "Modify...", "Remove..." }, choice.Items.Cast<string>());
                     Assert.Equal("10600", choice.Text);
 
+                    // The editor closed by its close box also restores the list and measuring.
+                    Choose(choice, "Add...").Close();
+                    Assert.Equal("10600", choice.Text);
+
                     Assert.Equal(2, Ui.Messages.Count);
                     Assert.Equal("Wavelength Bad Value", Ui.Messages[0]);
                     Assert.Contains("$WD 4 50->OUT OF RANGE", Ui.Messages[1]);
