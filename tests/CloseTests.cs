@@ -13,7 +13,7 @@ namespace DalviTor.Tests
         {
             using (TestMeter meter = new TestMeter())
             {
-                string logs = Path.Combine(MainWindow.DataFolder, "ADR_" + meter.Address.Replace('.', '_'));
+                string logs = meter.Files;
                 Chart chart = null;
                 Ui.Run(() =>
                 {

@@ -44,7 +44,7 @@ namespace DalviTor.Tests
                     Assert.True(Ui.WaitFor(() => reply.Text == meter.Meter.Handle("DN") + "\r\n", 3000), reply.Text);
                     Assert.Empty(Ui.Messages);
                     sensor.Close();
-                    string log = File.ReadAllText(Path.Combine(MainWindow.DataFolder, "ADR_" + meter.Address.Replace('.', '_') + ".log"));
+                    string log = File.ReadAllText(meter.Files + ".log");
                     Assert.Equal(2, Regex.Matches(log, @",\$RR\[CR\]\r?$", RegexOptions.Multiline).Count);
                 });
             }

@@ -65,7 +65,7 @@ namespace DalviTor.Tests
                     Assert.False(Ui.Get<Timer>(sensor, "TimerStartMeasuremen").Enabled);
 
                     sensor.Close();
-                    string log = File.ReadAllText(Path.Combine(MainWindow.DataFolder, "ADR_" + meter.Address.Replace('.', '_') + ".log"));
+                    string log = File.ReadAllText(meter.Files + ".log");
                     Assert.Equal(new[] { "1", "2", "3", "1", "2", "3" },
                         Regex.Matches(log, @"try Auto Reconnect (\d+)").Cast<Match>().Select(m => m.Groups[1].Value));
                 });

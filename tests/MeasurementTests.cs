@@ -14,7 +14,7 @@ namespace DalviTor.Tests
         {
             using (TestMeter meter = new TestMeter("--value", "2.5E-3"))
             {
-                string logs = Path.Combine(MainWindow.DataFolder, "ADR_" + meter.Address.Replace('.', '_'));
+                string logs = meter.Files;
                 File.WriteAllText(logs + ".csv", "live");
                 for (int i = 1; i <= 10; i++)
                     File.WriteAllText(logs + "_" + i + ".csv", "old" + i);

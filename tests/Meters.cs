@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using MeterStub;
 using SelsaRa;
@@ -20,6 +21,12 @@ namespace DalviTor.Tests
         {
             Address = "127.0.0." + NextHost++;
             Restart(options);
+        }
+
+        /// <summary>The program's files for this meter in its data folder, without their extension.</summary>
+        public string Files
+        {
+            get { return Path.Combine(MainWindow.DataFolder, "ADR_" + Address.Replace('.', '_')); }
         }
 
         /// <summary>Starts the meter with these options, stopping the running one first, as a meter switched off and on.</summary>

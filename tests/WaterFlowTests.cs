@@ -68,7 +68,7 @@ namespace DalviTor.Tests
                     Assert.Equal(Color.Red, result.ForeColor);
                     Assert.Empty(Ui.Messages);
                     sensor.Close();
-                    string log = File.ReadAllText(Path.Combine(MainWindow.DataFolder, "ADR_" + meter.Address.Replace('.', '_') + ".log"));
+                    string log = File.ReadAllText(meter.Files + ".log");
                     Assert.Equal(3, Regex.Matches(log, @",\$OT (2|1 0)\[CR\]\r?$", RegexOptions.Multiline).Count);
                 });
             }
