@@ -12,7 +12,7 @@ namespace DalviTor.Tests
         [Fact]
         public void TypedCommandShowsTheReplyAndTestModeSendsItOverUdp()
         {
-            using (TestMeter meter = new TestMeter())
+            using (TestMeter meter = new TestMeter("--head", "PY"))
             {
                 Ui.Run(() =>
                 {
@@ -31,7 +31,9 @@ namespace DalviTor.Tests
                         .Invoke(command, new object[] { new KeyEventArgs(Keys.Return) });
                     Assert.Equal("*EA1.20\r", reply.Text);
 
-                    // Each Send reaches the meter once.
+                    // Each Send reaches the meter once, also while the pyro streams and a nested CS 1 stops it first.
+                    Ui.Click(sensor, "StartCS_mode2_Button");
+                    Assert.Equal(SensorWindow.ContinuousSendMode.REGULAR_ASCII, sensor.currentSensor.CS_Mode);
                     command.Text = "RR";
                     Ui.Click(sensor, "SendCommButton");
                     Ui.Click(sensor, "SendCommButton");
