@@ -474,10 +474,9 @@ namespace SelsaRa
 
         void TestSpeedButton_Click(object sender, EventArgs e)
         {
-            // The label shows the state before the toggle, so it reads "Stop" when a test is being
-            // stopped.
-            TestSpeedButton.Text = TestSpeedFlag ? "Test Speed Stop" : "Test Speed Start";
+            // The label names the next action, so it reads "Stop" while a test runs.
             TestSpeedFlag = !TestSpeedFlag;
+            TestSpeedButton.Text = TestSpeedFlag ? "Test Speed Stop" : "Test Speed Start";
             TestSpeedProc();
         }
         

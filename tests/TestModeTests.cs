@@ -140,7 +140,7 @@ namespace DalviTor.Tests
                     }
 
                     // While the speed test runs, a continuous mode streams; once a rate shows, the button is clicked again.
-                    string rate = null;
+                    string rate = null, label = null;
                     Form speedWindow = null;
                     System.Windows.Forms.Timer during = new System.Windows.Forms.Timer { Interval = 300 };
                     during.Tick += (s, e) =>
@@ -152,6 +152,7 @@ namespace DalviTor.Tests
                         {
                             during.Stop();
                             rate = Ui.Get<Label>(sensor, "OnLneTestSpeedMessage").Text;
+                            label = Ui.Get<Button>(sensor, "TestSpeedButton").Text;
                             Ui.Click(sensor, "TestSpeedButton");
                         }
                     };
@@ -161,6 +162,8 @@ namespace DalviTor.Tests
                     Assert.NotNull(rate);
                     Assert.True(double.Parse(rate) > 0, rate);
                     Assert.True(speedWindow.IsDisposed);
+                    Assert.Equal("Test Speed Stop", label);
+                    Assert.Equal("Test Speed Start", Ui.Get<Button>(sensor, "TestSpeedButton").Text);
 
                     bool clickedAgain = false;
                     System.Windows.Forms.Timer later = new System.Windows.Forms.Timer { Interval = 500 };
