@@ -274,7 +274,7 @@ namespace SelsaRa
             var Ccounter = 0;
             if (error == SensorWindow.CommandError.AllOk)
             {
-                // Lines without '*' or '?' are skipped; after 11 reads the call gives up as
+                // Lines without '*' or '?' are skipped; after 11 such reads the call gives up as
                 // Receiving. A read timeout ends it the same way.
                 while (!reply.Contains('*') && !reply.Contains('?'))
                 {
@@ -295,7 +295,7 @@ namespace SelsaRa
                     }
                 }
             }
-            if ((error == SensorWindow.CommandError.AllOk) && (Ccounter > 10))
+            if ((error == SensorWindow.CommandError.AllOk) && !reply.Contains('*') && !reply.Contains('?'))
             {
                 MessageOut = MessageOut + GlobalFunctions.DateTimeString() + "Timed Out\r";
                 ANS = reply;

@@ -728,8 +728,8 @@ namespace SelsaRa
 
                     ProgressBarMy.Close();
 
-                    // Reconnection is tried up to 10 times, 500 ms apart. After the tenth failure
-                    // the upgrade ends with an error.
+                    // Reconnection is tried again up to 10 times, 500 ms apart. If the last try
+                    // fails too, the upgrade ends with an error.
                     if ((tmpSWT.StartConnection(false) == false) && (counter_tries < 10))
                     {
                         counter_tries++;
@@ -740,7 +740,7 @@ namespace SelsaRa
                     }
                     else
                     {
-                        if (counter_tries >= 10)
+                        if (counter_tries >= 10 && !tmpSWT.CheckLinkConnectionStatus())
                         {
                             TimerForFirmwarUpgradeSM.Interval = 1;
 

@@ -134,7 +134,7 @@ namespace SelsaRa
             val = (val >= 0.0) ? val : -val;
             if (ExponetFactor == 0.0)
             {
-                if (val > 9.99999999E+08)
+                if (val > 9.99999999E+17)
                 {
                     str = "";
                     num = 1.0;
@@ -414,12 +414,12 @@ namespace SelsaRa
 
         /// <summary>
         /// Needs at least 300 samples; otherwise it returns false with all fields zero. It copies
-        /// samples 150 to 299 and passes 149 as the newest index, so the statistics walk back
-        /// through that window.
+        /// samples 150 to 299 into a ring as long as the sample store and passes 149 as the newest
+        /// index, so the statistics walk back through that window and skip the empty slots.
         /// </summary>
         public static bool TestAllRAngeNoise(double[] val, double AvrTimeOutsUs, int last_count, out StatisticStruct stVal)
         {
-            var val2 = new double[150];
+            var val2 = new double[40000];
             stVal.Average = 0.0;
             stVal.Maximum = 0.0;
             stVal.Minimum = 0.0;
@@ -548,9 +548,11 @@ namespace SelsaRa
         /// </summary>
         public static bool CheckConnectionsPing(string IP)
         {
-            var ping = new Ping();
-            var reply = ping.Send(IP, 1000);
-            return (reply.Status == IPStatus.Success);
+            using (var ping = new Ping())
+            {
+                var reply = ping.Send(IP, 1000);
+                return (reply.Status == IPStatus.Success);
+            }
         }
 
         /// <summary>
@@ -579,12 +581,12 @@ namespace SelsaRa
 
         /// <summary>
         /// Exact string match against BaudRates. On no match it returns false with outBD set to
-        /// DefaultBaudRate.
+        /// DefaultBaudRate and index at its place in BaudRates.
         /// </summary>
         public static bool CheckBaudRate(string inBD, out string outBD, out int index)
         {
             var num = 0;
-            index = 4;
+            index = 1;
             outBD = Convert.ToString(DefaultBaudRate);
             foreach (var str in BaudRates)
             {

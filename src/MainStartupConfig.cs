@@ -82,12 +82,12 @@ namespace SelsaRa
     			i++;
 				// The handler is detached while the other boxes are cleared. Otherwise setting
 				// Checked=false would re-enter this handler and overwrite NIC_INDEX with the box
-				// being cleared.
+				// being cleared. Unchecking the checked box leaves NIC_INDEX at 0, no interface.
 				other.CheckStateChanged -= new System.EventHandler(this.interfaceCheckBox_CheckStateChanged);
     		    if (!ReferenceEquals(checkbox, other))
     		        other.Checked = false;
     		    else
-    		    	new_param.NIC_INDEX = i;
+    		    	new_param.NIC_INDEX = checkbox.Checked ? i : 0;
 				other.CheckStateChanged += new System.EventHandler(this.interfaceCheckBox_CheckStateChanged);
             }
 		}

@@ -113,11 +113,12 @@ namespace SelsaRa
             try
             {
                 // A value that is not a number, or is outside the scroll bar's range, throws and
-                // shows the popup instead.
+                // shows the popup instead, and OK stays disabled until the text changes again.
                 WaveLendthScrollBar.Value = Convert.ToInt32(EditWL_TextBox.Text);
             }
             catch
             {
+               ChangeWL_button.Enabled = false;
                GlobalFunctions.MessagePopUp("Wavelength Bad Value", ref LinkToFile, this.Text);
             }
         }

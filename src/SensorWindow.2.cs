@@ -78,9 +78,9 @@ namespace SelsaRa
 
             currentSensor.CS_Mode = ContinuousSendMode.NO_Continuous; // no continuous mode
 
-            // Each pass rebuilds the form with InitializeComponent and reopens the link; a pass
-            // that falls through to the end closes files and decrements this counter, so the
-            // constructor makes at most two attempts (TryConnectAgain starts at 2).
+            // The first pass builds the form with InitializeComponent, and each pass reopens the
+            // link; a pass that falls through to the end closes files and decrements this counter,
+            // so the constructor makes at most two attempts (TryConnectAgain starts at 2).
             while (TryConnectAgain != 0)
             {
                 // Reset on every pass, so a failure from the previous attempt does not carry into
@@ -91,7 +91,10 @@ namespace SelsaRa
                 DeviceInterfaceAddress = InterfaceAddress;
                 DevicePortNumberIP_Telnet = IP_PortNumberTelnet;
 
-                InitializeComponent();
+                // A second pass keeps the first pass's controls and size; building them again would
+                // put a second set behind the first and shrink the window twice.
+                bool FirstPass = (MeasurementValueLabel == null);
+                if (FirstPass) InitializeComponent();
                 calculatorToolStripMenuItem.Visible = false;
 
                 if (GlobalFunctions.DebugModeEn == false)
@@ -99,7 +102,7 @@ namespace SelsaRa
                     DebugTestGroupBox.Visible = false;
                     // The window shrinks by the hidden group box height plus a 5 pixel gap, so no
                     // empty strip is left where the debug controls were.
-                    this.Size = new Size(this.Size.Width, this.Size.Height - DebugTestGroupBox.Size.Height - 5);
+                    if (FirstPass) this.Size = new Size(this.Size.Width, this.Size.Height - DebugTestGroupBox.Size.Height - 5);
                 }
                 else
                 {
@@ -551,9 +554,10 @@ namespace SelsaRa
                 // The device index is 1-based (FirstIndex = 1).
                 currentSensor.WL_CurrentIndex = Convert.ToInt32(TmpStr2[string_offset]);
 
-                // len is the token count minus 2. For example, 8 tokens give len 6, so a current
-                // index of 6 or more is clamped to 6 and written back with WI.
-                int len = TmpStr2.Length - 2;
+                // len is the count of wavelength tokens after the index. For example, a DISCRETE
+                // reply of 8 tokens gives len 6, so a current index of 6 or more is clamped to 6
+                // and written back with WI.
+                int len = TmpStr2.Length - string_offset - 1;
 
                 if ((currentSensor.WL_CurrentIndex - FirstIndex) >= (len - 1))
                 {

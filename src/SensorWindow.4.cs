@@ -400,7 +400,11 @@ namespace SelsaRa
                         // shows this command's reply.
                         CommandReply.Text = UDP_ReplyText;
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        // A send that fails, on a missing or closed socket, shows why instead.
+                        CommandReply.Text = ex.Message;
+                    }
                 }
                 // Send command with output
                 else
@@ -722,9 +726,9 @@ namespace SelsaRa
             if (currentSensor.CurveTypeWL == WL_CurveType.CONTINUOUS)
             {
                 // Underscores in the typed text become spaces before conversion. Text that is not
-                // a number throws here, and nothing in this method catches it.
-                int NewWavelength = Convert.ToInt32(WavelengthsChoiceComboBox.Text.Replace('_', ' '));
-                if (NewWavelength > currentSensor.WL_MAX || NewWavelength < currentSensor.WL_MIN)
+                // a number is rejected as out of range.
+                int NewWavelength;
+                if (!int.TryParse(WavelengthsChoiceComboBox.Text.Replace('_', ' '), out NewWavelength) || NewWavelength > currentSensor.WL_MAX || NewWavelength < currentSensor.WL_MIN)
                 {
                     string minWL_string = currentSensor.WL_MIN.ToString() + "nm";
                     string maxWL_string = currentSensor.WL_MAX.ToString() + "nm";

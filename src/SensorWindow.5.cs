@@ -116,7 +116,7 @@ namespace SelsaRa
 
         public bool CheckNewFirmwareFile(out string file_name)
         {
-            // JUNO has no pattern, so the search uses just "*.bin" and may pick any firmware file.
+            // JUNO has no pattern, so no file is found for it, as with an empty folder.
             string PatternNameBinFile = "";
             switch (DeviceClass)
             {
@@ -201,7 +201,8 @@ namespace SelsaRa
             try
             {
                 DirectoryInfo di = new DirectoryInfo("Firmware");
-                FileInfo[] FilesInDir = di.GetFiles(PatternNameBinFile + "*.bin");
+                // An empty pattern matches no file: "*.bin" alone would take another class's firmware.
+                FileInfo[] FilesInDir = (PatternNameBinFile == "") ? new FileInfo[0] : di.GetFiles(PatternNameBinFile + "*.bin");
                 int numOfFiles = FilesInDir.Length;
                 double[] FileVersion = new double[numOfFiles];
                 int counter = 0;
@@ -217,9 +218,9 @@ namespace SelsaRa
                     }
                     catch
                     {
-                        // The first name that does not parse stops the scan. Later files keep
-                        // version 0 and cannot be chosen.
-                        break;    // if file have Unknown format
+                        // A name that does not parse keeps version 0 and cannot be chosen; the scan
+                        // goes on with the later files.
+                        continue;    // if file have Unknown format
                     }
                 }
                 int maxId = 0;
@@ -260,8 +261,12 @@ namespace SelsaRa
             try
             {
                 // The device class and mode are read again, so the decision uses the live state
-                // rather than an old one.
-                CheckClassDevice();
+                // rather than an old one; a failed read counts as an unknown device.
+                if (!CheckClassDevice())
+                {
+                    GlobalFunctions.MessagePopUp("Device not known", ref SensorBufferFile, Text);
+                    return false;
+                }
 
                 if (DeviceMode == MainWindow.DeviceMode.APPLICATION)
                 {
@@ -668,9 +673,8 @@ namespace SelsaRa
             }
             if (ReceivedRawData.Count == 0)
             {
-                // Only the milliseconds part of the gap is added (0..999), not TotalMilliseconds.
-                // A gap over one second is therefore counted short.
-                TimeWithoutData += DateTime.Now.Subtract(tmpStamp).Milliseconds;
+                // The whole gap is added, so a gap over one second counts in full.
+                TimeWithoutData += (int)DateTime.Now.Subtract(tmpStamp).TotalMilliseconds;
                 tmpStamp = DateTime.Now;
                 // After a long enough silence, link, interface and HP command are all checked. If
                 // any one fails, a reconnect is started.
@@ -915,9 +919,10 @@ namespace SelsaRa
                                                         }
                                                         // The per-pulse period is the time delta divided by
                                                         // the pulses it covers. A repeated index (offset 0)
-                                                        // divides by zero here, and the catch below then
+                                                        // divides by zero into infinity or NaN, which the
+                                                        // checked conversion refuses, so the catch below
                                                         // skips the line.
-                                                        dTime_uS = (uint)Math.Round((float)(dTime_uS) / (float)ind_offset);
+                                                        dTime_uS = checked((uint)Math.Round((float)(dTime_uS) / (float)ind_offset));
 
                                                         if ((freq < MaxPoinInSecond) || (ind % (int)(freq / MaxPoinInSecond) == 0))
                                                         {

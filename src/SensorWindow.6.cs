@@ -158,7 +158,7 @@ namespace SelsaRa
                 {
                     if (SendCommand("SP", "*"))
                         break;
-                } while (WaitTime-- <= 0);
+                } while (WaitTime-- > 0);
                 j += 1;
                 
                 string Command = "$" + "sp" + "\r";

@@ -111,7 +111,12 @@ namespace SelsaRa
         	}
 	        try
     	    {
-        		if (!ConnectionStatus()) return false;
+        		// A link the remote side dropped is closed too, so its socket is released.
+        		if (!ConnectionStatus())
+        		{
+        			if (tcpSocket != null) tcpSocket.Close();
+        			return false;
+        		}
      			tcpSocket.Close();
      			return true;
    	      	}

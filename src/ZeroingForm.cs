@@ -85,11 +85,12 @@ namespace SelsaRa
     }
 
     /// <summary>
-    /// Hands control back to the sensor window: re-checks its mode, restarts measuring and
-    /// re-enables the zeroing menu item.
+    /// Hands control back to the sensor window: stops the state machine's timer, re-checks the
+    /// mode, restarts measuring and re-enables the zeroing menu item.
     /// </summary>
     private void CloseZeroingForm()
     {
+      TimerZeroingState.Stop();
       Close();
       tmpSWT.CheckEnergyPowerState();
       tmpSWT.StartMeasurementFunc();
@@ -333,9 +334,10 @@ namespace SelsaRa
     }
     private void StartZeroingButton_Click(object sender, System.EventArgs e)
     {
-      // Stale handlers may remain from a previous run that ended in END or ERROR; the entry of the
-      // state machine removes only one, so repeated runs can stack them.
+      // The handler is removed first, so a second click before the first tick attaches no second
+      // one.
       TimerZeroingState.Interval = 1000;
+      TimerZeroingState.Tick -= new System.EventHandler(TimerZeroingStateTick);
       TimerZeroingState.Tick += new System.EventHandler(TimerZeroingStateTick);
       TimerZeroingState.Start();
       ZeroingSt = ZeroingState.START;

@@ -2,6 +2,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using SelsaRa;
 using Xunit;
@@ -31,6 +34,33 @@ namespace DalviTor.Tests
                         sensor.Close();
                     }
                     Assert.Empty(Ui.Messages);
+                });
+            }
+        }
+
+        [Fact]
+        public void AHeadReadThatFailsOnceIsReadAgainInTheSameControls()
+        {
+            using (TestMeter meter = new TestMeter())
+            {
+                // A space in the head's name shifts the head information's fields until it is mended.
+                object head = Ui.Get<object>(meter.Meter, "kind");
+                FieldInfo name = head.GetType().GetField("Name");
+                name.SetValue(head, "T30 TH");
+                Ui.Run(() =>
+                {
+                    Task mend = Task.Run(() =>
+                    {
+                        SpinWait.SpinUntil(() => Ui.Messages.Count > 0, 30000);
+                        name.SetValue(head, "T30-TH");
+                    });
+                    SensorWindow sensor = meter.Connect();
+                    mend.Wait();
+                    Assert.Equal(new[] { "Read Head Information Error!", "Connection Unsuccessful!" }, Ui.Messages);
+                    Assert.EndsWith("Sensor: T30-TH (S/N: 3000" + meter.Address.Split('.')[3] + ")", sensor.Text);
+                    Assert.Single(sensor.Controls.Find("MeasurementValueLabel", true));
+                    Label reading = Ui.Get<Label>(sensor, "MeasurementValueLabel");
+                    Assert.True(Ui.WaitFor(() => reading.Text.StartsWith("1.") && reading.Text.EndsWith("mW")), reading.Text);
                 });
             }
         }

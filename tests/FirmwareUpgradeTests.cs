@@ -60,6 +60,36 @@ namespace DalviTor.Tests
             }
         }
 
+        [Fact]
+        public void AJunoMeterIsGivenNoOtherClassFirmware()
+        {
+            try
+            {
+                Image(1000, -1);
+                using (TestMeter meter = new TestMeter("--class", "JN"))
+                {
+                    meter.Meter.Handle("DL 777");
+                    Ui.Run(() =>
+                    {
+                        // Upgrade from boot mode, upgrade anyway, and Cancel when the window reopens.
+                        Ui.Answer(DialogResult.Yes, DialogResult.Yes, DialogResult.Yes, DialogResult.Yes, DialogResult.Cancel);
+                        meter.Connect();
+                        Assert.True(Ui.WaitFor(() => Ui.Messages.Count == 5, 30000), string.Join(" | ", Ui.Messages));
+                        Assert.StartsWith("Problem reading/opening bin file", Ui.Messages[1]);
+                        Assert.Equal("Warning: Device is in Boot Mode. \nUpgrade anyway?", Ui.Messages[2]);
+                        Assert.StartsWith("Problem reading/opening bin file", Ui.Messages[3]);
+                        Assert.StartsWith("Warning: Device is in Boot Mode.", Ui.Messages[4]);
+                        Assert.Empty(meter.Meter.Flash);
+                        Assert.True(meter.Meter.BootMode);
+                    });
+                }
+            }
+            finally
+            {
+                File.Delete(FirmwareFile);
+            }
+        }
+
         private static void CheckUpgraded(TestMeter meter, SensorWindow sensor, byte[] image)
         {
             Assert.True(Ui.WaitForMessage("Upgrade Done!", 40000), string.Join(" | ", Ui.Messages));

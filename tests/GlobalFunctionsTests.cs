@@ -48,6 +48,15 @@ namespace DalviTor.Tests
             // The longest listed window, an hour, takes the whole ring.
             Assert.Equal(3, GlobalFunctions.StatisticCalculation(samples, 1000, 1, 3600 * 1000).Average, 9);
 
+            // The noise test's 150 samples, whatever the sample period.
+            double[] store = new double[40000];
+            for (int i = 150; i < 300; i++)
+                store[i] = i % 2 == 0 ? 2 : 4;
+            GlobalFunctions.StatisticStruct noise;
+            Assert.True(GlobalFunctions.TestAllRAngeNoise(store, 1000, 300, out noise));
+            Assert.Equal(3, noise.Average, 9);
+            Assert.Equal(2, noise.Minimum);
+
             // One nonzero sample is not enough for statistics.
             double[] single = new double[40000];
             single[0] = 7;

@@ -21,10 +21,12 @@ namespace DalviTor.Tests
 
                     ModifyWL add = Choose(choice, "Add...");
                     TextBox value = Ui.Get<TextBox>(add, "EditWL_TextBox");
-                    // A value outside the head's range: refused on leaving the box and by the meter.
+                    // A value outside the head's range is refused on leaving the box, and OK stays
+                    // disabled until the value changes.
                     value.Text = "50";
                     add.ActiveControl = value;
                     add.ActiveControl = Ui.Get<Button>(add, "ChangeWL_button");
+                    Assert.False(Ui.Get<Button>(add, "ChangeWL_button").Enabled);
                     Ui.Click(add, "ChangeWL_button");
                     Assert.False(add.IsDisposed);
                     value.Text = "800";
@@ -52,10 +54,35 @@ namespace DalviTor.Tests
                     Choose(choice, "Add...").Close();
                     Assert.Equal("10600", choice.Text);
 
-                    Assert.Equal(2, Ui.Messages.Count);
-                    Assert.Equal("Wavelength Bad Value", Ui.Messages[0]);
-                    Assert.Contains("$WD 4 50->OUT OF RANGE", Ui.Messages[1]);
+                    Assert.Equal(new[] { "Wavelength Bad Value" }, Ui.Messages);
                     Assert.Equal("Stop", Ui.Get<Button>(sensor, "StartStopButton").Text);
+                });
+            }
+        }
+
+        [Fact]
+        public void ACurrentSlotPastTheLastIsTakenBackAndAWavelengthThatIsNoNumberIsRefused()
+        {
+            using (TestMeter meter = new TestMeter("--head", "TH"))
+            {
+                // A meter whose current slot is one past its six, and whose last wavelength is no number.
+                object settings = Ui.Get<object>(meter.Meter, "cur");
+                settings.GetType().GetField("Wl").SetValue(settings, new[] { "1064", "10600", "532", "800", "900", "1000x" });
+                settings.GetType().GetField("WlIndex").SetValue(settings, 7);
+                Ui.Run(() =>
+                {
+                    SensorWindow sensor = meter.Connect();
+                    Assert.Empty(Ui.Messages);
+                    ComboBox choice = Ui.Get<ComboBox>(sensor, "WavelengthsChoiceComboBox");
+                    Assert.Equal("1000x", choice.Text);
+                    Assert.StartsWith("* CONTINUOUS 190 20000 6 ", meter.Meter.Handle("AW"));
+
+                    choice.SelectedIndex = 0;
+                    Assert.StartsWith("* CONTINUOUS 190 20000 1 ", meter.Meter.Handle("AW"));
+                    choice.SelectedIndex = 5;
+                    Assert.Equal(new[] { "WAVELENGTH OUT OF RANGE (From 190nm to20000nm)" }, Ui.Messages);
+                    Assert.Equal("1064", choice.Text);
+                    Assert.StartsWith("* CONTINUOUS 190 20000 1 ", meter.Meter.Handle("AW"));
                 });
             }
         }

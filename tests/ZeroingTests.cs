@@ -49,6 +49,15 @@ namespace DalviTor.Tests
                     Assert.Equal("Zeroing aborted \r Quit zeroing mode", Ui.Messages[1]);
                     Assert.Equal("*ZEROING FAILED", meter.Meter.Handle("ZQ"));
                     Assert.Equal("Stop", startStop.Text);
+
+                    // Exit before the first step closes the form and leaves the meter alone.
+                    zeroing = Open(sensor);
+                    Ui.Click(zeroing, "StartZeroingButton");
+                    Ui.Click(zeroing, "ExitZeroingButton");
+                    Assert.True(zeroing.IsDisposed);
+                    Ui.Pump(1500);
+                    Assert.Equal("*ZEROING FAILED", meter.Meter.Handle("ZQ"));
+                    Assert.Equal(2, Ui.Messages.Count);
                 });
             }
         }
