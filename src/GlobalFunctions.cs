@@ -48,9 +48,9 @@ namespace SelsaRa
             fValue = 0.0;
             suffix_exp = 0.0;
             val_txt = val_txt.Substring(0, val_txt.Length - 1);
-            var c = val_txt[val_txt.Length - 1];
-            var flag = false;
-            switch (c)
+            var prefix = val_txt[val_txt.Length - 1];
+            var noPrefix = false;
+            switch (prefix)
             {
                 case 'B':
                     suffix_exp = 15.0;
@@ -101,12 +101,12 @@ namespace SelsaRa
                     break;
 
                 default:
-                    flag = true;
+                    noPrefix = true;
                     suffix_exp = 0.0;
                     break;
             }
             // Without a known prefix the number keeps its last character.
-            val_txt = val_txt.Substring(0, val_txt.Length - (flag ? 0 : 1));
+            val_txt = val_txt.Substring(0, val_txt.Length - (noPrefix ? 0 : 1));
             try
             {
                 fValue = Convert.ToDouble(val_txt);
@@ -123,167 +123,167 @@ namespace SelsaRa
 
         /// <summary>
         /// ExponetFactor 0 picks the prefix from the value's own magnitude. Any other factor fixes
-        /// the prefix, so every value in that range gets the same one. num2 keeps the sign while
-        /// val holds the magnitude.
+        /// the prefix, so every value in that range gets the same one. signedValue keeps the sign
+        /// while val holds the magnitude.
         /// </summary>
         public static string EngineeringFormat(double val, double ExponetFactor, int MaxNumbersSymbolsAfterDot)
         {
-            var str = "";
-            var num = 1.0;
-            double num2 = val;
+            var prefix = "";
+            var scale = 1.0;
+            double signedValue = val;
             val = (val >= 0.0) ? val : -val;
             if (ExponetFactor == 0.0)
             {
                 if (val > 9.99999999E+17)
                 {
-                    str = "";
-                    num = 1.0;
+                    prefix = "";
+                    scale = 1.0;
                 }
                 else if (val >= 1E+15)
                 {
-                    str = "B";
-                    num = 1E+15;
+                    prefix = "B";
+                    scale = 1E+15;
                 }
                 else if (val >= 1E+12)
                 {
-                    str = "T";
-                    num = 1E+12;
+                    prefix = "T";
+                    scale = 1E+12;
                 }
                 else if (val >= 1E+09)
                 {
-                    str = "G";
-                    num = 1E+09;
+                    prefix = "G";
+                    scale = 1E+09;
                 }
                 else if (val >= 1000000.0)
                 {
-                    str = "M";
-                    num = 1000000.0;
+                    prefix = "M";
+                    scale = 1000000.0;
                 }
                 else if (val >= 1000.0)
                 {
-                    str = "k";
-                    num = 1000.0;
+                    prefix = "k";
+                    scale = 1000.0;
                 }
                 else if (val >= 1.0)
                 {
-                    str = "";
-                    num = 1.0;
+                    prefix = "";
+                    scale = 1.0;
                 }
                 else if (val >= 0.001)
                 {
-                    str = "m";
-                    num = 0.001;
+                    prefix = "m";
+                    scale = 0.001;
                 }
                 else if (val >= 9.9999999999999995E-07)
                 {
-                    str = "u";
-                    num = 9.9999999999999995E-07;
+                    prefix = "u";
+                    scale = 9.9999999999999995E-07;
                 }
                 else if (val >= 9.9999999999999995E-10)
                 {
-                    str = "n";
-                    num = 9.9999999999999995E-10;
+                    prefix = "n";
+                    scale = 9.9999999999999995E-10;
                 }
                 else if (val >= 9.9999999999999998E-13)
                 {
-                    str = "p";
-                    num = 9.9999999999999998E-13;
+                    prefix = "p";
+                    scale = 9.9999999999999998E-13;
                 }
                 else if (val >= 1E-15)
                 {
-                    str = "f";
-                    num = 1E-15;
+                    prefix = "f";
+                    scale = 1E-15;
                 }
                 else if (val >= 9.9999999999999995E-19)
                 {
-                    str = "a";
-                    num = 9.9999999999999995E-19;
+                    prefix = "a";
+                    scale = 9.9999999999999995E-19;
                 }
             }
             else if (ExponetFactor >= 1E+15)
             {
-                str = "B";
-                num = 1E+15;
+                prefix = "B";
+                scale = 1E+15;
             }
             else if ((ExponetFactor >= 1E+12) && (ExponetFactor < 1E+15))
             {
-                str = "T";
-                num = 1E+12;
+                prefix = "T";
+                scale = 1E+12;
             }
             else if ((ExponetFactor >= 1E+09) && (ExponetFactor < 1E+12))
             {
-                str = "G";
-                num = 1E+09;
+                prefix = "G";
+                scale = 1E+09;
             }
             else if ((ExponetFactor >= 1000000.0) && (ExponetFactor < 1E+09))
             {
-                str = "M";
-                num = 1000000.0;
+                prefix = "M";
+                scale = 1000000.0;
             }
             else if ((ExponetFactor >= 1000.0) && (ExponetFactor < 1000000.0))
             {
-                str = "k";
-                num = 1000.0;
+                prefix = "k";
+                scale = 1000.0;
             }
             else if ((ExponetFactor >= 1.0) && (ExponetFactor < 1000.0))
             {
-                str = "";
-                num = 1.0;
+                prefix = "";
+                scale = 1.0;
             }
             else if ((ExponetFactor >= 0.001) && (ExponetFactor < 1.0))
             {
-                str = "m";
-                num = 0.001;
+                prefix = "m";
+                scale = 0.001;
             }
             else if ((ExponetFactor >= 9.9999999999999995E-07) && (ExponetFactor < 0.001))
             {
-                str = "u";
-                num = 9.9999999999999995E-07;
+                prefix = "u";
+                scale = 9.9999999999999995E-07;
             }
             else if ((ExponetFactor >= 9.9999999999999995E-10) && (ExponetFactor < 9.9999999999999995E-07))
             {
-                str = "n";
-                num = 9.9999999999999995E-10;
+                prefix = "n";
+                scale = 9.9999999999999995E-10;
             }
             else if ((ExponetFactor >= 9.9999999999999998E-13) && (ExponetFactor < 9.9999999999999995E-10))
             {
-                str = "p";
-                num = 9.9999999999999998E-13;
+                prefix = "p";
+                scale = 9.9999999999999998E-13;
             }
             else if ((ExponetFactor >= 1E-15) && (ExponetFactor < 9.9999999999999998E-13))
             {
-                str = "f";
-                num = 1E-15;
+                prefix = "f";
+                scale = 1E-15;
             }
             else if ((ExponetFactor >= 9.9999999999999995E-19) && (ExponetFactor < 1E-15))
             {
-                str = "a";
-                num = 9.9999999999999995E-19;
+                prefix = "a";
+                scale = 9.9999999999999995E-19;
             }
             else
             {
-                str = "";
-                num = 1.0;
+                prefix = "";
+                scale = 1.0;
             }
-            num2 /= num;
-            val /= num;
-            var num3 = 0;
+            signedValue /= scale;
+            val /= scale;
+            var decimals = 0;
             if (ExponetFactor == 0.0)
             {
                 // Decimals shrink as the scaled integer part grows. 0.01234 scales to 12.34 with
                 // "m", log10 gives 1, so 3-1=2 decimals: "12.34m".
-                num3 = MaxNumbersSymbolsAfterDot - ((int)Math.Log10(val));
+                decimals = MaxNumbersSymbolsAfterDot - ((int)Math.Log10(val));
             }
             else
             {
-                var num5 = (int)Math.Log10(ExponetFactor);
-                var num4 = (int)Math.Log10(num);
+                var factorExponent = (int)Math.Log10(ExponetFactor);
+                var scaleExponent = (int)Math.Log10(scale);
                 // With a fixed factor, decimals depend on the range, not the reading. Factor 10
                 // scales by 1 and 3-(1-0)=2, so every value gets 2 decimals.
-                num3 = MaxNumbersSymbolsAfterDot - (num5 - num4);
+                decimals = MaxNumbersSymbolsAfterDot - (factorExponent - scaleExponent);
             }
             var format = "0";
-            switch (num3)
+            switch (decimals)
             {
                 case 0:
                     format = "0";
@@ -338,8 +338,7 @@ namespace SelsaRa
                     format = "0.000";
                     break;
             }
-            var str3 = num2.ToString(format);
-            return (str3 + str);
+            return signedValue.ToString(format) + prefix;
         }
 
         /// <summary>
@@ -366,20 +365,20 @@ namespace SelsaRa
         /// </summary>
         public static string CangeBinaryCodesToString(string st)
         {
-            var str = st;
+            var text = st;
             if (BinaryCommand(st))
             {
-                str = st.Substring(0, 3);
-                var str2 = st.Substring(3);
-                for (var i = 0; i < str2.Length; i++)
+                text = st.Substring(0, 3);
+                var binaryPart = st.Substring(3);
+                for (var i = 0; i < binaryPart.Length; i++)
                 {
-                    var num2 = (byte)str2[i];
-                    str = str + "[0x" + num2.ToString("X2") + "]";
+                    var code = (byte)binaryPart[i];
+                    text = text + "[0x" + code.ToString("X2") + "]";
                 }
-                return str;
+                return text;
             }
-            str = str.Replace("\r", "[CR]");
-            return str.Replace("\n", "[LF]");
+            text = text.Replace("\r", "[CR]");
+            return text.Replace("\n", "[LF]");
         }
 
         /// <summary>
@@ -419,7 +418,7 @@ namespace SelsaRa
         /// </summary>
         public static bool TestAllRAngeNoise(double[] val, double AvrTimeOutsUs, int last_count, out StatisticStruct stVal)
         {
-            var val2 = new double[40000];
+            var window = new double[SensorWindow.MAXIMUM_LENGTH_FOR_STATISTIC_ARRAY];
             stVal.Average = 0.0;
             stVal.Maximum = 0.0;
             stVal.Minimum = 0.0;
@@ -428,8 +427,8 @@ namespace SelsaRa
             {
                 return false;
             }
-            Array.Copy(val, 150, val2, 0, 150);
-            stVal = StatisticCalculation(val2, AvrTimeOutsUs, 149, 10000);
+            Array.Copy(val, 150, window, 0, 150);
+            stVal = StatisticCalculation(window, AvrTimeOutsUs, 149, 10000);
             return true;
         }
 
@@ -439,14 +438,12 @@ namespace SelsaRa
         /// </summary>
         public static string DateTimeString()
         {
-            var now = DateTime.Now;
-            return now.ToString("\r\ndd/MM/yy,HH:mm:ss.fff,");
+            return DateTime.Now.ToString("\r\ndd/MM/yy,HH:mm:ss.fff,");
         }
 
         public static string TimeString()
         {
-            var now = DateTime.Now;
-            return now.ToString("HH:mm,ss.fff,");
+            return DateTime.Now.ToString("HH:mm,ss.fff,");
         }
 
         /// <summary>
@@ -466,56 +463,56 @@ namespace SelsaRa
             {
                 AvrTimeOutsUs = 1.0;
             }
-            var num = (long)(TimeForCalcMs * 1000.0) / AvrTimeOutsUs;
-            if ((num > 40000.0) || (num == 0.0))
+            var sampleCount = (long)(TimeForCalcMs * 1000.0) / AvrTimeOutsUs;
+            if ((sampleCount > SensorWindow.MAXIMUM_LENGTH_FOR_STATISTIC_ARRAY) || (sampleCount == 0.0))
             {
-                num = 40000.0;
+                sampleCount = SensorWindow.MAXIMUM_LENGTH_FOR_STATISTIC_ARRAY;
             }
-            var num2 = 0.0;
-            var num3 = 0.0;
-            var num4 = 0;
-            var num5 = (int)num;
-            var val2 = new double[40000];
-            for (var i = 0; i < num5; i++)
+            var average = 0.0;
+            var squareSum = 0.0;
+            var count = 0;
+            var samples = (int)sampleCount;
+            var nonZero = new double[SensorWindow.MAXIMUM_LENGTH_FOR_STATISTIC_ARRAY];
+            for (var i = 0; i < samples; i++)
             {
                 if (last_count < i)
                 {
-                    last_count += 40000;
+                    last_count += SensorWindow.MAXIMUM_LENGTH_FOR_STATISTIC_ARRAY;
                 }
                 if (val[last_count - i] != 0.0)
                 {
-                    val2[num4] = val[last_count - i];
-                    num4++;
+                    nonZero[count] = val[last_count - i];
+                    count++;
                 }
             }
-            if (num4 < 2)
+            if (count < 2)
             {
                 return stVal;
             }
-            var num7 = val2[0];
-            var num8 = val2[0];
-            for (var j = 0; j < num4; j++)
+            var minimum = nonZero[0];
+            var maximum = nonZero[0];
+            for (var j = 0; j < count; j++)
             {
-                if (num7 > val2[j])
+                if (minimum > nonZero[j])
                 {
-                    num7 = val2[j];
+                    minimum = nonZero[j];
                 }
-                if (num8 < val2[j])
+                if (maximum < nonZero[j])
                 {
-                    num8 = val2[j];
+                    maximum = nonZero[j];
                 }
-                num2 += val2[j];
+                average += nonZero[j];
             }
-            num2 /= num4;
-            stVal.Average = num2;
-            stVal.Maximum = num8;
-            stVal.Minimum = num7;
-            for (var k = 0; k < num4; k++)
+            average /= count;
+            stVal.Average = average;
+            stVal.Maximum = maximum;
+            stVal.Minimum = minimum;
+            for (var k = 0; k < count; k++)
             {
-                num3 += Math.Pow(val2[k] - num2, 2.0);
+                squareSum += Math.Pow(nonZero[k] - average, 2.0);
             }
             // Sample deviation with n-1, which is why two samples are required.
-            stVal.STDev = Math.Sqrt(num3 / ((double)(num4 - 1)));
+            stVal.STDev = Math.Sqrt(squareSum / (count - 1));
             // A deviation below a millionth of the minimum is treated as rounding noise and
             // reported as 0.
             if (stVal.STDev < (stVal.Minimum / 1000000.0))
@@ -531,15 +528,15 @@ namespace SelsaRa
         public static string RemoveDoubleSpaces(string st)
         {
             st = st.Trim();
-            var num = 1;
-            int num2;
+            int lengthBefore;
+            int lengthAfter;
             do
             {
-                num = st.Length;
+                lengthBefore = st.Length;
                 st = st.Replace("  ", " ");
-                num2 = st.Length;
+                lengthAfter = st.Length;
             }
-            while (num2 != num);
+            while (lengthAfter != lengthBefore);
             return st;
         }
 
@@ -585,23 +582,22 @@ namespace SelsaRa
         /// </summary>
         public static bool CheckBaudRate(string inBD, out string outBD, out int index)
         {
-            var num = 0;
+            var position = 0;
             index = 1;
             outBD = Convert.ToString(DefaultBaudRate);
-            foreach (var str in BaudRates)
+            foreach (var rate in BaudRates)
             {
-                if (inBD == BaudRates[num])
+                if (inBD == BaudRates[position])
                 {
-                    outBD = str;
-                    index = num;
+                    outBD = rate;
+                    index = position;
                     return true;
                 }
-                num++;
+                position++;
             }
             return false;
         }
 
-        // Nested Types
         public enum MeasurementUnit
         {
             UNKNOWN,
