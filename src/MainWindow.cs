@@ -34,7 +34,7 @@ namespace SelsaRa
         public ComPortClassFunctions ComPortClass;
 
         private const int TelnetPort = 23;
-        private const int UdpPort = 11000;
+        internal const int UdpPort = 11000;
         private const int SearchReplyWaitMs = 1000;
 
         private List<GlobalFunctions.NetInterfacesPresents> NetInterfaces = new List<GlobalFunctions.NetInterfacesPresents>();

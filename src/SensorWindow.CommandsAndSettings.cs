@@ -149,11 +149,10 @@ namespace SelsaRa
                 read_time = GlobalFunctions.DateTimeString();
                 reply_Out = ANS;
 
-                // Elapsed milliseconds are scaled by StatisticUdateTimeMs, and the label divides
-                // the same factor back out. For example, with a factor of 1000 and 12.5 ms
-                // elapsed, TimeOutUs is 12500 and the label shows "13".
-                TimeOutUs = Convert.ToInt32(StatisticUdateTimeMs * DateTime.Now.Subtract(start).TotalMilliseconds);
-                TimeoutTextLabel.Text = (TimeOutUs / StatisticUdateTimeMs).ToString("0");
+                // Elapsed milliseconds become microseconds, and the label shows milliseconds. For
+                // example, 12.5 ms elapsed gives TimeOutUs 12500 and the label "13".
+                TimeOutUs = Convert.ToInt32(1000.0 * DateTime.Now.Subtract(start).TotalMilliseconds);
+                TimeoutTextLabel.Text = (TimeOutUs / 1000.0).ToString("0");
 
                 CommandTexLabel.Text = comm.Replace("\r", "") + "->" + ANS;
             }
@@ -186,7 +185,7 @@ namespace SelsaRa
                 }
                 read_time = GlobalFunctions.DateTimeString();
 
-                TimeoutTextLabel.Text = (TimeOutUs / StatisticUdateTimeMs).ToString("0");
+                TimeoutTextLabel.Text = (TimeOutUs / 1000.0).ToString("0");
 
                 CommandTexLabel.Text = commMessage + "->" + ANS;
                 // The reply check runs only on the network path. On the serial path,

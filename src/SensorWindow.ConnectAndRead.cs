@@ -44,8 +44,8 @@ namespace SelsaRa
         public MainWindow.DeviceMode DeviceMode = MainWindow.DeviceMode.APPLICATION;
         public MainWindow.DeviceClass DeviceClass = MainWindow.DeviceClass.EA1;
         
-        private double[] StatisticCurrentValueArray = new double[40000];
-        private long[] StatisticTime_us_StepsArray = new long[40000];
+        private double[] StatisticCurrentValueArray = new double[MAXIMUM_LENGTH_FOR_STATISTIC_ARRAY];
+        private long[] StatisticTime_us_StepsArray = new long[MAXIMUM_LENGTH_FOR_STATISTIC_ARRAY];
 
 
         private Timer TimerStartMeasuremen = new Timer();
@@ -359,13 +359,13 @@ namespace SelsaRa
             try
             {
                 // UDP replies are used only for the debug options; both the local bind and the
-                // remote end point use port 11000.
+                // remote end point use MainWindow.UdpPort.
                 UDP_Socket = new Socket(AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
                 IPAddress Sys_Ip = IPAddress.Parse(DeviceInterfaceAddress);
-                UDP_EndPoint = new IPEndPoint(Sys_Ip, 11000);
+                UDP_EndPoint = new IPEndPoint(Sys_Ip, MainWindow.UdpPort);
                 // Binding to IPAddress.Any on a fixed port fails if another window or process
-                // already holds 11000; the catch turns that into a false return.
-                UDP_Socket.Bind(new IPEndPoint(IPAddress.Any, 11000));
+                // already holds that port; the catch turns that into a false return.
+                UDP_Socket.Bind(new IPEndPoint(IPAddress.Any, MainWindow.UdpPort));
 
                 // byteData is shared with the receive callback, which swaps it for a new 1024-byte
                 // buffer before posting the next receive.
@@ -694,7 +694,7 @@ namespace SelsaRa
         private bool ReadRanges()
         {
             String ReplyString;
-            String[] TmpStr2 = new String[START_FREQ_CODE];
+            String[] TmpStr2 = new String[10];
             int NumberOfIndexes = 0;
             int SkipFirsttWords = 0;
 
@@ -940,9 +940,8 @@ namespace SelsaRa
                 // test energy capability
                 byte[] CapabilitiesBytes = BitConverter.GetBytes(Convert.ToUInt64(Capabilities, 16));
                 int CapabilitiesVal = CapabilitiesBytes[0] + (CapabilitiesBytes[1] << 8) + (CapabilitiesBytes[2] << 16);
-                byte bit0 = 1;
-                int bit1 = bit0 << 1;
-                if ((CapabilitiesVal & bit1) == bit1)
+                int EnergyBit = 1 << (int)EE_CAPABILITIES_FILEDS.EE_HAS_ENERGY;
+                if ((CapabilitiesVal & EnergyBit) == EnergyBit)
                 {
                     SetMeasurementValueButton.Visible = true;
                     SetMeasurementValueButton.Enabled = true;

@@ -384,11 +384,11 @@ namespace SelsaRa
         {
             int count = 0;
             // Polls HP until the device answers, so settings are read only after a change has
-            // taken effect. The poll gives up after START_FREQ_CODE failures and sends one last HP
+            // taken effect. The poll gives up after 10 failures and sends one last HP
             // with true as its third argument.
             while (!SendCommand("HP", "*", false))
             { 
-                if (count++ > START_FREQ_CODE)
+                if (count++ > 10)
                 {
                     SendCommand("HP", "*", true);
                     break;
@@ -429,7 +429,7 @@ namespace SelsaRa
         bool ReadPulseWidth()
         {
             string PulseWidthResponse;
-            string[] CollectionOfPulseWidth = new string[START_FREQ_CODE];
+            string[] CollectionOfPulseWidth = new string[10];
             int CurrentPulseWidth = 1;
 
             currentSensor.AUTO_RangeEn = false;
@@ -552,10 +552,9 @@ namespace SelsaRa
                             if ((FirstReceiveTime != LastReceiveTime) && (numOfChar > 0))
                             {
                                 double DeltaTimeInMs = LastReceiveTime.Subtract(FirstReceiveTime).TotalMilliseconds;
-                                // The rate is scaled by StatisticUdateTimeMs. For example, with
-                                // 6000 characters over 3000 ms and a factor of 1000, it gives
-                                // 2000.
-                                double rateInMSPS = StatisticUdateTimeMs * numOfChar / DeltaTimeInMs;
+                                // Characters per second. For example, 6000 characters over
+                                // 3000 ms give 2000.
+                                double rateInMSPS = 1000.0 * numOfChar / DeltaTimeInMs;
                                 OnLneTestSpeedMessage.Text = rateInMSPS.ToString("0.00000");
                             }
                             numOfChar = 0;
@@ -638,7 +637,7 @@ namespace SelsaRa
             bool ascii_en = (currentSensor.CS_Mode == ContinuousSendMode.PYRO_FULL_ASCII || currentSensor.CS_Mode == ContinuousSendMode.REGULAR_ASCII);
             // In ASCII mode a zero threshold means any received byte starts parsing. Binary mode
             // waits for at least a full 16-byte header.
-            int BufferLengthForPacketAnalise = ascii_en ? 0 : 16;
+            int BufferLengthForPacketAnalise = ascii_en ? 0 : INDICATOR_SIZE_BINARY;
             // The measurement timer is stopped for the whole parse and restarted at the end. Any
             // early return before that point leaves it stopped.
             MeasurementTimerAct(false, 0);
@@ -725,15 +724,15 @@ namespace SelsaRa
                         int buf_index = 0;
                         if (!ascii_en)
                         {
-                            // The header is eight START_HEADER_CODE bytes, then 85,170,85,170
-                            // (0x55,0xAA,0x55,0xAA), then the mode byte and a two-byte length.
+                            // The header is eight START_HEADER_CODE bytes, then the four
+                            // PacketStartIndeficator bytes, then the mode byte and a two-byte length.
                             // These 15 bytes all fit in the 16-byte header checked by the loop
                             // condition.
                             PacketFoundDetectFlag = ((ReceivedRawData[buf_index++] == START_HEADER_CODE) & (ReceivedRawData[buf_index++] == START_HEADER_CODE) &
                                 (ReceivedRawData[buf_index++] == START_HEADER_CODE) & (ReceivedRawData[buf_index++] == START_HEADER_CODE) &
                                 (ReceivedRawData[buf_index++] == START_HEADER_CODE) & (ReceivedRawData[buf_index++] == START_HEADER_CODE) &
                                 (ReceivedRawData[buf_index++] == START_HEADER_CODE) & (ReceivedRawData[buf_index++] == START_HEADER_CODE) &
-                                (ReceivedRawData[buf_index++] == 85) & (ReceivedRawData[buf_index++] == 170) & (ReceivedRawData[buf_index++] == 85) & (ReceivedRawData[buf_index++] == 170));
+                                (ReceivedRawData[buf_index++] == PacketStartIndeficator_0) & (ReceivedRawData[buf_index++] == PacketStartIndeficator_1) & (ReceivedRawData[buf_index++] == PacketStartIndeficator_2) & (ReceivedRawData[buf_index++] == PacketStartIndeficator_3));
                         }
                         else
                         {
@@ -949,10 +948,10 @@ namespace SelsaRa
                             max_buff = HrecByteArray.Length > max_buff ? HrecByteArray.Length : max_buff;
                             if (HrecByteArray.Length > 0)
                             {
-                                int numOfPacket = HrecByteArray.Length / 8;
+                                int numOfPacket = HrecByteArray.Length / ONE_MEASURE_PACKAGE_SIZE;
                                 for (int i = 0; i < numOfPacket; i++)
                                 {
-                                    int tmpi = 8 * i;
+                                    int tmpi = ONE_MEASURE_PACKAGE_SIZE * i;
                                     // Byte 0 is the record type. Bytes 1..3 are a 24-bit
                                     // little-endian time stamp. Bytes 4..7 hold a float value, or
                                     // in type 12 an index and an ADC word.
@@ -971,7 +970,7 @@ namespace SelsaRa
                                         case 11:      // last pulse
                                             break;
 
-                                        case 10:   //RPF
+                                        case START_FREQ_CODE:   //RPF
                                             freq = currentValueMeasurement_in_fl;
                                             DateTime CurrentTimeForFreqCalc = DateTime.Now;
                                             TimeSpan DeltaTime = CurrentTimeForFreqCalc.Subtract(TimeOld);
@@ -994,7 +993,7 @@ namespace SelsaRa
                                             }
                                             break;
 
-                                        case 12:       // Pyro class status
+                                        case START_RAW_ADC_CODE:       // Pyro class status
                                             // The raw ADC word is in bytes 6..7 and the pulse
                                             // index in bytes 4..5, both little-endian. The value
                                             // is ADC * K_PYRO - C_PYRO.
@@ -1071,7 +1070,7 @@ namespace SelsaRa
 
                                             break;  // PACKET_PYRO_STATUS = 12
 
-                                        case 0:
+                                        case START_MEAS_CODE:
                                             dTime_uS += (newTimeStampFromDevice >= oldTS) ? (newTimeStampFromDevice - oldTS) : (MAX_TIME_STAMP - oldTS + newTimeStampFromDevice + 1);
                                             ccnt++;
                                             oldTS = newTimeStampFromDevice;
@@ -1095,7 +1094,7 @@ namespace SelsaRa
 
                                             break;  // PACKET_PYRO_CALCULATED = 0
 
-                                        case 1:
+                                        case START_OVER_CODE:
                                             MeasurementValueLabel.Text = "OVER";  // OVER
                                             break;
 
@@ -1126,8 +1125,8 @@ namespace SelsaRa
                 AdditionalData1.Text = "";
             }
 
-            // The timer is restarted with START_FREQ_CODE as its interval argument.
-            MeasurementTimerAct(true, START_FREQ_CODE);
+            // The timer is restarted with a 10 ms interval.
+            MeasurementTimerAct(true, 10);
         }
 
 

@@ -342,7 +342,7 @@ namespace SelsaRa
                 MinimumPrintLabel.Text = PStr + GlobalFunctions.CurrentUnitsSuffix(currentSensor.CurrentUnit);
             }
             // Circular buffer of 40000 samples: the index wraps from 39999 back to 0.
-            StatisticArrayPointer = StatisticArrayPointer < 39999 ? StatisticArrayPointer + 1 : 0;
+            StatisticArrayPointer = StatisticArrayPointer < MAXIMUM_LENGTH_FOR_STATISTIC_ARRAY - 1 ? StatisticArrayPointer + 1 : 0;
         }
 
         /// <summary>
@@ -645,7 +645,7 @@ namespace SelsaRa
                         PacketToSend = "SE";
                         SendCommand(PacketToSend, "*", out ans);
                         DateTime NewTimeStamp = DateTime.Now;
-                        double TimeElapsed = StatisticUdateTimeMs * System.Convert.ToDouble(NewTimeStamp.Subtract(oldTimeStamp).TotalMilliseconds);
+                        double TimeElapsed = 1000.0 * NewTimeStamp.Subtract(oldTimeStamp).TotalMilliseconds;
                         oldTimeStamp = NewTimeStamp; //must be before new measurement
                         PrepareAndPrintData(ans, (int)TimeElapsed, true);
                         timer_EnergyReset = 0;

@@ -149,7 +149,7 @@ namespace SelsaRa
             // Each pass sends a command, then drops and reopens the Telnet link. This exercises
             // reconnection the same way a dropped connection would.
             SensorBufferFile.WriteLine("Start Test");
-            for (int i = 0; i < TimeoutWithoutData_ms; i++)
+            for (int i = 0; i < 10000; i++)
             {
                 this.TestSocketButton.ForeColor = Color.Black;
                 int j = 0;
@@ -255,9 +255,9 @@ namespace SelsaRa
                 String Val = PulseWidthComboBox.Text;
                 Val = Val.Replace(" ", "").Replace("*", "").Replace("\r", "").Replace("\n", "");
                 
-                // Only values from 5000 to 100000 are accepted. With a scale factor of 1000 this
-                // is the 5 to 100 Hz range named in the message.
-                double PulseWidth_mSec = Math.Round(Convert.ToDouble(Val) * StatisticUdateTimeMs, 0);
+                // Only values from 5000 to 100000 mHz are accepted, the 5 to 100 Hz range named
+                // in the message.
+                double PulseWidth_mSec = Math.Round(Convert.ToDouble(Val) * 1000.0, 0);
                 if (PulseWidth_mSec > 100000 || PulseWidth_mSec < 5000)
                 {
                     GlobalFunctions.MessagePopUp("Frequency from 5-100Hz", ref SensorBufferFile, Text);
@@ -353,8 +353,8 @@ namespace SelsaRa
             GraphsChartOpenned = true;
             GraphsChart = new SelsaRa.Chart(this);
             GraphsChart.Show();
-            // The chart opens beside this window, offset to the right by START_FREQ_CODE pixels.
-            GraphsChart.Location = new Point(Location.X + this.Size.Width + START_FREQ_CODE, Location.Y);
+            // The chart opens beside this window, offset to the right by 10 pixels.
+            GraphsChart.Location = new Point(Location.X + this.Size.Width + 10, Location.Y);
             GraphsChart.Size = new Size(GraphsChart.Size.Width, Size.Height);
             GraphsChart.Text = "Graph. " + this.Text + " F/W: " + DeviceVersion.ToString("0.00");
 
