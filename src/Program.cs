@@ -5,7 +5,6 @@ namespace SelsaRa
 {
     internal static class _Main
     {
-        // Methods
         [STAThread]
         private static void Main()
         {

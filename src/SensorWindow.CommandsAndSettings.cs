@@ -21,7 +21,7 @@ namespace SelsaRa
 {
     public partial class SensorWindow : System.Windows.Forms.Form
     {
-        // --->> SendCommand <<-----  <-- PART II ---->
+        // --->> SendCommand <<-----
         // Description: Function allows to send a command to device through a given connection
         // Parameters: string comm - command to send
         //             string ReplyExpected -reply with the expected string
@@ -282,7 +282,7 @@ namespace SelsaRa
 
         // ---> END OF SendCommand <---
 
-        // ---->>  SensorDisconnect() << -----  <-- PART III  ---->
+        // ---->>  SensorDisconnect() << -----
         // Description: Procedure disables comports and outside ports , implements user visible changes for a new connection.
         // Parameters: bool CommandEnable  - send Quit define
         // Returns: nothing
@@ -348,7 +348,7 @@ namespace SelsaRa
 
 
 
-        // ---->>  SendCommandButton_Click <<  ----  <-- PART IV  ---->
+        // ---->>  SendCommandButton_Click <<  ----
         // Description: Click reaction on "Send" .
         // Parameters: object sender  -  not used
         //             EventArgs e  -
@@ -422,7 +422,7 @@ namespace SelsaRa
 
         // ---> END OF SendCommandButton_Click <---
 
-        // ---->>  CheckConnectionHP << -----  <-- PART VI  ---->
+        // ---->>  CheckConnectionHP << -----
         // Description: CheckConnectionHP checks the link and sends the HP command.
         // Parameters: nothing
         // Returns: true if the device answered
@@ -435,7 +435,7 @@ namespace SelsaRa
 
         // ---> END OF CheckConnectionHP <---
 
-        // ---->>  ReconnectProcedure << -----  <-- PART VII  ---->
+        // ---->>  ReconnectProcedure << -----
         // Description: ReconnectProcedure implements  Test and reconnect procedures.
         // Parameters:
         // Returns: SensorWindow.RenewConnectiontSate
@@ -497,7 +497,7 @@ namespace SelsaRa
         }
         // ---> END OF ReconnectProcedure <---
 
-        // ---->> StopMeasurementFunc <<  ----  <-- PART VIII  ---->
+        // ---->> StopMeasurementFunc <<  ----
         // Description: StopMeasurementFunc .
         // Parameters: nothing
         // Returns: nothing
@@ -514,7 +514,7 @@ namespace SelsaRa
 
         // ---> END OF StopMeasurementFunc <---
 
-        // ---->> StartMeasurementFunc <<  ----  <-- PART IX  ---->
+        // ---->> StartMeasurementFunc <<  ----
         // Description: StartMeasurementFunc starts the measurement timer and the continuous binary mode.
         // Parameters: nothing
         // Returns: nothing
@@ -580,7 +580,7 @@ namespace SelsaRa
             }
         }
 
-        // ---->>  TestNoise_Click <<  ----  <-- PART X  ---->
+        // ---->>  TestNoise_Click <<  ----
         // Description: Starts the noise test over all ranges and opens the test file.
         // Parameters: object sender
         //             EventArgs e
@@ -608,7 +608,7 @@ namespace SelsaRa
         }
         // ---> END OF TestNoise_Click <---
 
-        // ---->>  ResetStatistictValue  <<  ----  <-- PART XIII  ---->
+        // ---->>  ResetStatistictValue  <<  ----
         // Description: ResetStatistictValue resets statistics.
         // Parameters: nothing
         // Returns: nothing
@@ -634,7 +634,7 @@ namespace SelsaRa
         }
         // ---> END OF ResetStatistictValue <---
 
-        // ---->>  ChangeRange  <<  ----  <-- PART XIV  ---->
+        // ---->>  ChangeRange  <<  ----
         // Description: ChangeRange implements change Range method.
         // Parameters: int newIndex
         // Returns: boolean
@@ -662,7 +662,7 @@ namespace SelsaRa
         }
         // ---> END OF ChangeRange <---
 
-        // ---->>  ChangeWavelength <<  ----  <-- PART XV  ---->
+        // ---->>  ChangeWavelength <<  ----
         // Description: ChangeWavelength implements "new wavelength" method.
         // Parameters: int newIndex
         // Returns: boolean
@@ -779,7 +779,7 @@ namespace SelsaRa
             ChangeWavelength(WavelengthsChoiceComboBox.SelectedIndex);
         }
 
-        // ---- >> ChangeFilterSt <<  ----  <-- PART XVII  ---->
+        // ---- >> ChangeFilterSt <<  ----
         // Description: ChangeFilterSt.
         // Parameters: nothing
         // Returns: boolean
@@ -837,7 +837,6 @@ namespace SelsaRa
             SaveCurrentState(true);
         }
 
-        // PART XXI
         // Description: GUI  - event handler "Ping Click".
         // Parameters: object sender
         //             EventArgs e
@@ -855,7 +854,6 @@ namespace SelsaRa
         }
         // ---> END OF PingButton_Click <---
 
-        // PART XXIII
         // Description: GUI  - event handler "Stop Start pushed".
         // Parameters: object sender
         //             EventArgs e
@@ -902,7 +900,7 @@ namespace SelsaRa
         }
         // ---> END OF StopStartButton_Click <---
 
-        // ---->>  setupDevice <<  ----  <-- PART XVIII  ---->
+        // ---->>  setupDevice <<  ----
         // Description: read all the values.
         // Parameters: object sender
         //             EventArgs e
@@ -929,7 +927,6 @@ namespace SelsaRa
         // ---> END OF setupDevice <---
 
 
-        // PART XXIX
         // Description: GUI - event handler "zeroing".
         // Parameters: object sender
         //             EventArgs e
@@ -942,9 +939,8 @@ namespace SelsaRa
             ZF.Show();
         }
         // ---> END OF zeroingToolStripMenuItem_Click <---
-        // ---> END PART XXIX <---
 
-        // ---->>  SetPower <<  ----  <-- PART XXV  ---->
+        // ---->>  SetPower <<  ----
         // Description: SetPower type to measure.
         // Parameters: nothing
         // Returns: nothing
@@ -1035,7 +1031,7 @@ namespace SelsaRa
         }
         // ---> END OF SetPower <---
 
-        // ---->>  SetEnergy <<  ----  <-- PART XXII  ---->
+        // ---->>  SetEnergy <<  ----
         // Description: SetEnergy option for thermo.power sensor to measure.
         // Parameters: nothing
         // Returns: nothing
@@ -1252,7 +1248,7 @@ namespace SelsaRa
         }
 
 
-        // ---->> StartUpgrade <<  ----  <-- PART XXIV-2  ---->
+        // ---->> StartUpgrade <<  ----
         // Description: StartUpgrade.
         // Parameters: nothing
         // Returns: nothing

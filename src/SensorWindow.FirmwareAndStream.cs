@@ -11,7 +11,6 @@ namespace SelsaRa
 
     using ZedGraph;
 
-    // partial class SensorWindow
     public partial class SensorWindow : Form
     {
 

@@ -10,7 +10,6 @@ namespace SelsaRa.Properties
     [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0"), DebuggerNonUserCode, CompilerGenerated]
     internal class Resources
     {
-        // Fields
         private static ResourceManager resourceMan;
         private static CultureInfo resourceCulture;
 
@@ -18,7 +17,6 @@ namespace SelsaRa.Properties
         {
         }
 
-        // Properties
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         internal static ResourceManager ResourceManager
         {
@@ -33,7 +31,6 @@ namespace SelsaRa.Properties
             }
         }
 
-        // Properties
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         internal static CultureInfo Culture
         {

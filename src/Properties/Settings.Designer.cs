@@ -7,10 +7,8 @@ namespace SelsaRa.Properties
     [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "10.0.0.0"), CompilerGenerated]
     internal sealed class Settings : ApplicationSettingsBase
     {
-        // Fields
         private static Settings defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
 
-        // Properties
         public static Settings Default
         {
             get
