@@ -136,11 +136,11 @@ namespace SelsaRa
                 // Both HP and VE must answer with '*'; the VE reply alone decides the device mode.
                 if (this.SendCommandComPort("HP", "*", out ANS) && this.SendCommandComPort("VE", "*", out ANS))
                 {
-                    var DS = MainWindow.CheckIfSupportDevice(ANS);
-                    var DevSN = "";
-                    var SenName = "";
+                    var mode = MainWindow.CheckIfSupportDevice(ANS);
+                    var SensorSN = "";
+                    var SensorName = "";
                     var DeviceSN = "";
-                    List<string> strs;
+                    List<string> tokens;
                     if (this.SendCommandComPort("II", "*", out ANS))
                     {
                         try
@@ -149,42 +149,36 @@ namespace SelsaRa
                             // empty-body loop removes every blank token left by repeated spaces.
                             // Token 1 is the serial number; a short reply throws and leaves it
                             // empty.
-                            strs = (from s in ANS.Substring(2).Split(' ') select s).ToList();
-                            do
-                            {
-                            }
-                            while (strs.Remove(""));
-                            DeviceSN = strs[1];
+                            tokens = ANS.Substring(2).Split(' ').ToList();
+                            while (tokens.Remove(""));
+                            DeviceSN = tokens[1];
                         }
                         catch
                         {
                         }
                     }
-                    if (DS == MainWindow.DeviceMode.APPLICATION)
+                    if (mode == MainWindow.DeviceMode.APPLICATION)
                     {
                         if (this.SendCommandComPort("HI", "*", out ANS))
                         {
                             try
                             {
-                                strs = (from s in ANS.Substring(2).Split(' ') select s).ToList();
-                                do
-                                {
-                                }
-                                while (strs.Remove(""));
+                                tokens = ANS.Substring(2).Split(' ').ToList();
+                                while (tokens.Remove(""));
                                 // Token 2 is the sensor name and token 1 its serial number; parse
                                 // errors leave both empty.
-                                SenName = strs[2];
-                                DevSN = strs[1];
+                                SensorName = tokens[2];
+                                SensorSN = tokens[1];
                             }
                             catch
                             {
                             }
                         }
                     }
-                    else if (DS == MainWindow.DeviceMode.BOOT)
+                    else if (mode == MainWindow.DeviceMode.BOOT)
                     {
-                        DevSN = "";
-                        SenName = "";
+                        SensorSN = "";
+                        SensorName = "";
                     }
                     else
                     {
@@ -194,7 +188,7 @@ namespace SelsaRa
                         return "";
                     }
                     var NetName = "-";
-                    if (DS == MainWindow.DeviceMode.APPLICATION)
+                    if (mode == MainWindow.DeviceMode.APPLICATION)
                     {
                         try
                         {
@@ -210,7 +204,7 @@ namespace SelsaRa
                         {
                             NetName = "-";
                         }
-                        ReturnedName = ComPortName + " Device:" + NetName + " Sensor:" + SenName.Trim() + " S/N:" + DevSN.Trim();
+                        ReturnedName = ComPortName + " Device:" + NetName + " Sensor:" + SensorName.Trim() + " S/N:" + SensorSN.Trim();
                     }
                     else
                     {
@@ -240,9 +234,9 @@ namespace SelsaRa
 
         public bool SendCommandComPort(string comm, string ReplyExpected)
         {
-            var str = "";
-            var str2 = "";
-            return (this.SendCommandComPort(ref comm, ReplyExpected, out str, out str2) == SensorWindow.CommandError.AllOk);
+            var ANS = "";
+            var messageOut = "";
+            return (this.SendCommandComPort(ref comm, ReplyExpected, out ANS, out messageOut) == SensorWindow.CommandError.AllOk);
         }
 
         /// <summary>
@@ -271,7 +265,7 @@ namespace SelsaRa
                 return SensorWindow.CommandError.Sending;
             }
             var reply = "";
-            var Ccounter = 0;
+            var linesRead = 0;
             if (error == SensorWindow.CommandError.AllOk)
             {
                 // Lines without '*' or '?' are skipped; after 11 such reads the call gives up as
@@ -281,8 +275,8 @@ namespace SelsaRa
                     try
                     {
                         reply = this.ComPortForConfig.ReadLine();
-                        Ccounter++;
-                        if (Ccounter > 10)
+                        linesRead++;
+                        if (linesRead > 10)
                         {
                             break;
                         }
@@ -307,23 +301,23 @@ namespace SelsaRa
                 try
                 {
                     var startIndex = 0;
-                    var index = reply.IndexOf('*');
-                    var num5 = reply.IndexOf('?');
+                    var starIndex = reply.IndexOf('*');
+                    var questionIndex = reply.IndexOf('?');
                     // ReadLine strips the CR NewLine, so usually no CR is found and the end is the
                     // line length.
-                    var num4 = reply.IndexOf('\r', startIndex);
-                    if (num4 == -1)
+                    var endIndex = reply.IndexOf('\r', startIndex);
+                    if (endIndex == -1)
                     {
-                        num4 = reply.Length;
+                        endIndex = reply.Length;
                         reply = reply + '\r';
                     }
-                    if ((index != -1) && (num4 > index))
+                    if ((starIndex != -1) && (endIndex > starIndex))
                     {
-                        startIndex = index;
+                        startIndex = starIndex;
                     }
-                    else if ((num5 != -1) && (num4 > index))
+                    else if ((questionIndex != -1) && (endIndex > starIndex))
                     {
-                        startIndex = num5;
+                        startIndex = questionIndex;
                     }
                     else
                     {
@@ -332,7 +326,7 @@ namespace SelsaRa
                         return SensorWindow.CommandError.Receiving;
                     }
                     // ANS starts at the marker, e.g. the line "AB*12.5" gives "*12.5".
-                    ANS = reply.Substring(startIndex, num4 - startIndex);
+                    ANS = reply.Substring(startIndex, endIndex - startIndex);
                     // An empty ReplyExpected skips the check. On a mismatch, such as a '?' reply
                     // when '*' is expected, ANS is the whole raw line.
                     if ((ReplyExpected != "") && (ANS.Contains(ReplyExpected) == false))
