@@ -13,7 +13,7 @@ namespace SelsaRa
     /// </summary>
     class FirmwarUpgradeClass
     {
-        private SensorWindow tmpSWT;
+        private SensorWindow SW;
 
         private Form ProgressBarMy;
         private Label OnLneMessages;
@@ -65,8 +65,8 @@ namespace SelsaRa
         /// </summary>
         public FirmwarUpgradeClass(SensorWindow SWT, UpgradeMethod up)
         {
-            tmpSWT = SWT;
-            tmpSWT.StopMeasurementFunc();
+            SW = SWT;
+            SW.StopMeasurementFunc();
             UpMethod = up;
         }
 
@@ -87,7 +87,7 @@ namespace SelsaRa
 
             ProgressBarMy.StartPosition = FormStartPosition.Manual;
 
-            ProgressBarMy.Location = new Point(tmpSWT.Location.X + tmpSWT.Size.Width /3, tmpSWT.Location.Y + tmpSWT.Size.Height/3);
+            ProgressBarMy.Location = new Point(SW.Location.X + SW.Size.Width /3, SW.Location.Y + SW.Size.Height/3);
 
             ProgressBarMy.Size = new Size(1, 1);
 
@@ -195,14 +195,14 @@ namespace SelsaRa
 
                     counter_empty_commands = 0;
 
-                    tmpSWT.NeedRestartSensorWindows = true;
+                    SW.NeedRestartSensorWindows = true;
 
-                    tmpSWT.deviceSt = SensorWindow.DeviceState.IDLE;
+                    SW.deviceSt = SensorWindow.DeviceState.IDLE;
 
                     // START disabled the window, and Mono does not close a disabled form.
-                    tmpSWT.Enabled = true;
+                    SW.Enabled = true;
 
-                    tmpSWT.Close();
+                    SW.Close();
 
                     return;
 
@@ -210,13 +210,13 @@ namespace SelsaRa
 
                     // CheckNewFirmwareFile also supplies FileName, which OPEN_FIRMWARE_FILE reads
                     // later under "Firmware/".
-                    if (tmpSWT.CheckNewFirmwareFile(out FileName))
+                    if (SW.CheckNewFirmwareFile(out FileName))
                     {
                         TimerForFirmwarUpgradeSM.Interval = 100;
 
                         UpgradeState = FirmwarUpgradeState.START;
 
-                        tmpSWT.deviceSt = SensorWindow.DeviceState.FirmwareUpgrade;
+                        SW.deviceSt = SensorWindow.DeviceState.FirmwareUpgrade;
                     }
                     else
                     {
@@ -229,12 +229,12 @@ namespace SelsaRa
 
                     // The sensor window stays disabled until IDLE closes it, so the user cannot
                     // send commands during the upgrade.
-                    tmpSWT.Enabled = false;
+                    SW.Enabled = false;
 
-                    if (tmpSWT.CheckLinkConnectionStatus() == true)
+                    if (SW.CheckLinkConnectionStatus() == true)
                     {
 
-                        if (tmpSWT.StartDownloadMode() == true)
+                        if (SW.StartDownloadMode() == true)
                         {
                             TimerForFirmwarUpgradeSM.Interval = 200;
 
@@ -250,7 +250,7 @@ namespace SelsaRa
 
                     else
                     {
-                        System.Windows.Forms.MessageBox.Show("Lost connection!",tmpSWT.DeviceInterfaceAddress);
+                        System.Windows.Forms.MessageBox.Show("Lost connection!",SW.DeviceInterfaceAddress);
 
                         UpgradeState = FirmwarUpgradeState.IDLE;
                     }
@@ -266,7 +266,7 @@ namespace SelsaRa
 
                     if (counter_tries> 200) 
                     {
-                        System.Windows.Forms.MessageBox.Show("Boot mode failed", tmpSWT.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        System.Windows.Forms.MessageBox.Show("Boot mode failed", SW.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                         TimerForFirmwarUpgradeSM.Interval = 1;
 
@@ -279,7 +279,7 @@ namespace SelsaRa
 
                     // While the interface is missing or the link is down, the state stays the same
                     // and the next tick polls again.
-                    if (tmpSWT.CheckIfInterfacePresent() == false)
+                    if (SW.CheckIfInterfacePresent() == false)
                     {
 
                         UpgradeState = FirmwarUpgradeState.START_BOOT;
@@ -287,11 +287,11 @@ namespace SelsaRa
                         break;
                     }
 
-                    bool link = tmpSWT.CheckLinkConnectionStatus();
+                    bool link = SW.CheckLinkConnectionStatus();
 
-                    bool connected = link || tmpSWT.StartConnection(false);
+                    bool connected = link || SW.StartConnection(false);
 
-                    if (tmpSWT.CheckLinkConnectionStatus() == false)
+                    if (SW.CheckLinkConnectionStatus() == false)
                     {
                         UpgradeState = FirmwarUpgradeState.START_BOOT;
 
@@ -300,9 +300,9 @@ namespace SelsaRa
 
                     // The device must answer the class query and report BOOT mode before any flash
                     // command is sent.
-                    bool cc = (connected) ? tmpSWT.CheckClassDevice() : false;
+                    bool cc = (connected) ? SW.CheckClassDevice() : false;
 
-                    bool cm = (cc) ? (tmpSWT.DeviceMode == MainWindow.DeviceMode.BOOT) : false;
+                    bool cm = (cc) ? (SW.DeviceMode == MainWindow.DeviceMode.BOOT) : false;
 
                     if (cm == true)
                     {
@@ -313,7 +313,7 @@ namespace SelsaRa
                         {
                             // This gives a flash start address per device class. For every class
                             // except WFM, the device's reply to "AA" replaces that address.
-                            switch(tmpSWT.DeviceClass)
+                            switch(SW.DeviceClass)
                             {
                                 case MainWindow.DeviceClass.UAE:
                                     FlashStartAddress = 0x6000;
@@ -329,9 +329,9 @@ namespace SelsaRa
                                     break;
                             }
 
-                            if(tmpSWT.DeviceClass != MainWindow.DeviceClass.WFM)
+                            if(SW.DeviceClass != MainWindow.DeviceClass.WFM)
                             {
-                                if (tmpSWT.SendCommand("AA", "*", out str) == true)
+                                if (SW.SendCommand("AA", "*", out str) == true)
                                 {
                                     // The reply is stripped of spaces and line breaks. Its first
                                     // character is dropped and the rest is parsed as hex. If
@@ -350,11 +350,11 @@ namespace SelsaRa
 
                         // Echo is turned off for the write phase and turned on again in
                         // JUMP_TO_APPLICATION before the restart command.
-                        tmpSWT.TelnetEchoEnable(false);
+                        SW.TelnetEchoEnable(false);
                     }
                     else
                     {
-                        System.Windows.Forms.MessageBox.Show("Start Boot Mode failed", tmpSWT.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        System.Windows.Forms.MessageBox.Show("Start Boot Mode failed", SW.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                         TimerForFirmwarUpgradeSM.Interval = 1;
 
@@ -377,7 +377,7 @@ namespace SelsaRa
                         }
                         catch
                         {
-                            System.Windows.Forms.MessageBox.Show("Problem reading/opening bin file for firmware upgrade.\n Check Firmware directory", tmpSWT.DeviceInterfaceAddress);
+                            System.Windows.Forms.MessageBox.Show("Problem reading/opening bin file for firmware upgrade.\n Check Firmware directory", SW.DeviceInterfaceAddress);
                             UpgradeState = FirmwarUpgradeState.IDLE;
 
                             break;
@@ -527,9 +527,9 @@ namespace SelsaRa
 
                     // WFM needs an argument on the erase command. The erase reply is not checked
                     // here; CHECK_ERASE verifies the result afterwards.
-                    string EraseCommand = (tmpSWT.DeviceClass == MainWindow.DeviceClass.WFM) ? "ES 777" : "ES";
+                    string EraseCommand = (SW.DeviceClass == MainWindow.DeviceClass.WFM) ? "ES 777" : "ES";
 
-                    tmpSWT.SendCommandLongWait(EraseCommand, "*", out str);
+                    SW.SendCommandLongWait(EraseCommand, "*", out str);
 
                     // The 5 s wait gives the erase time to complete before the first read-back.
                     TimerForFirmwarUpgradeSM.Interval = 5000;
@@ -546,7 +546,7 @@ namespace SelsaRa
                     // both in word width and in whether the address is echoed. The default applies
                     // to classes not listed.
                     string exspect_erase_estring = "* FFFFFFFF FFFFFFFF FFFFFFFF FFFFFFFF FFFFFFFF FFFFFFFF FFFFFFFF FFFFFFFF";
-                    switch (tmpSWT.DeviceClass)
+                    switch (SW.DeviceClass)
                     {
                         case MainWindow.DeviceClass.UAE:
                             exspect_erase_estring = "* FFFF FFFF FFFF FFFF FFFF FFFF FFFF FFFF"; break;
@@ -562,7 +562,7 @@ namespace SelsaRa
 
                     // The read-back is tried up to 5 times, 1 s apart, before the erase counts as
                     // failed.
-                    if (tmpSWT.SendCommandLongWait("RF " + FlashStartAddresstr + " 8", exspect_erase_estring, out str) == false)
+                    if (SW.SendCommandLongWait("RF " + FlashStartAddresstr + " 8", exspect_erase_estring, out str) == false)
                     {
                         counter_tries++;
 
@@ -574,7 +574,7 @@ namespace SelsaRa
                             break;
                         }
 
-                        System.Windows.Forms.MessageBox.Show("Failed to erase flash", tmpSWT.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        System.Windows.Forms.MessageBox.Show("Failed to erase flash", SW.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                         UpgradeState = FirmwarUpgradeState.IDLE;
 
@@ -588,11 +588,11 @@ namespace SelsaRa
 
                         // "FA" with the start address twice sets the write address. The write
                         // commands that follow carry no address of their own.
-                        tmpSWT.SendCommand("FA " + FlashStartAddresstr + " " + FlashStartAddresstr, "*", out str);
+                        SW.SendCommand("FA " + FlashStartAddresstr + " " + FlashStartAddresstr, "*", out str);
 
                         if (!str.StartsWith("*"))
                         {
-                            System.Windows.Forms.MessageBox.Show("Failed to erase flash", tmpSWT.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            System.Windows.Forms.MessageBox.Show("Failed to erase flash", SW.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                             UpgradeState = FirmwarUpgradeState.IDLE;
                             break;
@@ -647,19 +647,19 @@ namespace SelsaRa
                                 NeedMemorySkip = false;
 
                                 string MemoryAdressForDisplaystr = MemoryAdressForDisplay.ToString("X");
-                                tmpSWT.SendCommand("FA " + MemoryAdressForDisplaystr + " " + MemoryAdressForDisplaystr, "*", out str);
+                                SW.SendCommand("FA " + MemoryAdressForDisplaystr + " " + MemoryAdressForDisplaystr, "*", out str);
                                 if (!str.StartsWith("*"))
                                 {
-                                    System.Windows.Forms.MessageBox.Show("Failed jump to programming address", tmpSWT.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    System.Windows.Forms.MessageBox.Show("Failed jump to programming address", SW.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     UpgradeState = FirmwarUpgradeState.IDLE;
                                     break;
                                 }
                             }
 
-                            if (tmpSWT.SendCommand(CommandsStringsListForUpgrade[CommandCounter], "*", out str) == false)
+                            if (SW.SendCommand(CommandsStringsListForUpgrade[CommandCounter], "*", out str) == false)
                             {
                                 UpgradeState = FirmwarUpgradeState.IDLE;
-                                System.Windows.Forms.MessageBox.Show("Failed flash write -> Adr: 0x" + (MemoryAdressForDisplay.ToString("X")) + "(Reply : " +str, tmpSWT.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                System.Windows.Forms.MessageBox.Show("Failed flash write -> Adr: 0x" + (MemoryAdressForDisplay.ToString("X")) + "(Reply : " +str, SW.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 break;
                             }
 
@@ -672,7 +672,7 @@ namespace SelsaRa
 
                         TimerForFirmwarUpgradeSM.Interval = 1;
 
-                        if (!tmpSWT.TurboUpgradeCheckBox.Checked)
+                        if (!SW.TurboUpgradeCheckBox.Checked)
                             break;
                     }
 
@@ -683,12 +683,12 @@ namespace SelsaRa
 
                     OnLneMessages.Text = warningMessage + "\nStart application ...";
 
-                    tmpSWT.TelnetEchoEnable(true);
+                    SW.TelnetEchoEnable(true);
 
                     string start_application_command = "JA";
 
                     // EA1 and any class not listed use "JA". The other classes use "RS 8".
-                    switch(tmpSWT.DeviceClass)
+                    switch(SW.DeviceClass)
                     {
                         case MainWindow.DeviceClass.EA1:
                             start_application_command = "JA" ; break;
@@ -702,11 +702,11 @@ namespace SelsaRa
                     }
 
 
-                    if (tmpSWT.SendCommand(start_application_command, "*") == false)
+                    if (SW.SendCommand(start_application_command, "*") == false)
                     {
                         UpgradeState = FirmwarUpgradeState.IDLE;
 
-                        System.Windows.Forms.MessageBox.Show("Start application problem", tmpSWT.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        System.Windows.Forms.MessageBox.Show("Start application problem", SW.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                         break;
                     }
@@ -714,7 +714,7 @@ namespace SelsaRa
 
                     // The device leaves boot mode, so the session is dropped and rebuilt after a 3
                     // s wait.
-                    tmpSWT.SensorDisconnect(false);
+                    SW.SensorDisconnect(false);
 
                     TimerForFirmwarUpgradeSM.Interval = 3000;
 
@@ -730,7 +730,7 @@ namespace SelsaRa
 
                     // Reconnection is tried again up to 10 times, 500 ms apart. If the last try
                     // fails too, the upgrade ends with an error.
-                    if ((tmpSWT.StartConnection(false) == false) && (counter_tries < 10))
+                    if ((SW.StartConnection(false) == false) && (counter_tries < 10))
                     {
                         counter_tries++;
 
@@ -740,13 +740,13 @@ namespace SelsaRa
                     }
                     else
                     {
-                        if (counter_tries >= 10 && !tmpSWT.CheckLinkConnectionStatus())
+                        if (counter_tries >= 10 && !SW.CheckLinkConnectionStatus())
                         {
                             TimerForFirmwarUpgradeSM.Interval = 1;
 
                             UpgradeState = FirmwarUpgradeState.IDLE;
 
-                            System.Windows.Forms.MessageBox.Show("Reconnection problem", tmpSWT.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            System.Windows.Forms.MessageBox.Show("Reconnection problem", SW.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                             break;
                         }
@@ -765,7 +765,7 @@ namespace SelsaRa
 
                     // The connection check is polled up to 10 times, 1 s apart. After that the
                     // device mode is checked anyway, and only APPLICATION mode reports success.
-                    if ((tmpSWT.CheckConnection_HP() == false) && (counter_tries < 10))
+                    if ((SW.CheckConnection_HP() == false) && (counter_tries < 10))
                     {
                         counter_tries++;
 
@@ -777,13 +777,13 @@ namespace SelsaRa
                     {
                         string szMsg = "Application failed to start! Please power down and restart device.";
 
-                        if (tmpSWT.CheckClassDevice() == true)
+                        if (SW.CheckClassDevice() == true)
                         {
-                            if (tmpSWT.DeviceMode == MainWindow.DeviceMode.APPLICATION)
+                            if (SW.DeviceMode == MainWindow.DeviceMode.APPLICATION)
                                 szMsg = "Upgrade Done!";
                         }
 
-                        System.Windows.Forms.MessageBox.Show(szMsg, tmpSWT.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        System.Windows.Forms.MessageBox.Show(szMsg, SW.DeviceInterfaceAddress, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                         TimerForFirmwarUpgradeSM.Interval = 1;
 

@@ -17,7 +17,7 @@ namespace SelsaRa
         public System.IO.StreamWriter LinkToFile;
 
         #region Variable
-        private SensorWindow tmpSWT;
+        private SensorWindow SW;
         private SensorWindow.WL_ChangeType ChangeType;
         /// <summary>
         /// Maps each row of the remove list to its slot index in ListWLs, because slots marked
@@ -30,15 +30,15 @@ namespace SelsaRa
         public ModifyWL(SensorWindow SWT, SensorWindow.WL_ChangeType CT)
         {
             InitializeComponent();
-            tmpSWT = SWT;
+            SW = SWT;
             ChangeType = CT;
-            LinkToFile = tmpSWT.SensorBufferFile;
-            MaxWL.Text = tmpSWT.currentSensor.WL_MAX.ToString();
-            MinWL.Text = tmpSWT.currentSensor.WL_MIN.ToString();
+            LinkToFile = SW.SensorBufferFile;
+            MaxWL.Text = SW.currentSensor.WL_MAX.ToString();
+            MinWL.Text = SW.currentSensor.WL_MIN.ToString();
             // The scroll bar is limited to the head's WL_MIN to WL_MAX range. A typed value
             // outside that range is rejected when the text box loses focus.
-            WaveLendthScrollBar.Minimum = tmpSWT.currentSensor.WL_MIN;
-            WaveLendthScrollBar.Maximum = tmpSWT.currentSensor.WL_MAX;
+            WaveLendthScrollBar.Minimum = SW.currentSensor.WL_MIN;
+            WaveLendthScrollBar.Maximum = SW.currentSensor.WL_MAX;
             RemoveWantedWL_GroupBox.Enabled = false;
             RemoveWantedWL_GroupBox.Visible = false;
             {
@@ -75,11 +75,11 @@ namespace SelsaRa
                     this.Size = new System.Drawing.Size(tmpW, tmpH);
                 }
                 ListOf_WL_ListBox.Items.Clear();
-                LUT_WL_UsedList_OriginalList = new int[tmpSWT.currentSensor.WL_MaxNumber];
+                LUT_WL_UsedList_OriginalList = new int[SW.currentSensor.WL_MaxNumber];
                 int counter = 0;
-                for (int j = 0; j < tmpSWT.currentSensor.WL_MaxNumber; j++)
+                for (int j = 0; j < SW.currentSensor.WL_MaxNumber; j++)
                 {
-                    string tmpSt = tmpSWT.currentSensor.ListWLs[j];
+                    string tmpSt = SW.currentSensor.ListWLs[j];
                     // Example: slots ["800","NONE","1064"] produce rows 0 and 1, which map to
                     // slots 0 and 2.
                     if (tmpSt.Contains("NONE"))
@@ -93,7 +93,7 @@ namespace SelsaRa
                     }
                 }
             }
-            this.Text = WavelengthGroupBox.Text + " " + tmpSWT.currentSensor.Name + " (s/n:" + tmpSWT.currentSensor.SerialNumber + ")";
+            this.Text = WavelengthGroupBox.Text + " " + SW.currentSensor.Name + " (s/n:" + SW.currentSensor.SerialNumber + ")";
         }
 
         private void WaveLendthScrollBar_Scroll(object sender, ScrollEventArgs e)
@@ -138,9 +138,9 @@ namespace SelsaRa
                 int SensorLUTempty = 0;
                 // Device slots are numbered from 1. This finds the first slot whose LUT entry is 0
                 // or is greater than the slot's own number.
-                for (int j = 0; j < tmpSWT.currentSensor.WL_MaxNumber; j++)
+                for (int j = 0; j < SW.currentSensor.WL_MaxNumber; j++)
                 {
-                    int SensorLUT = tmpSWT.currentSensor.LUT_for_WL_index[j];
+                    int SensorLUT = SW.currentSensor.LUT_for_WL_index[j];
                     int ind = j + 1;
                     if ((ind < SensorLUT) || SensorLUT == 0)
                     {
@@ -150,12 +150,12 @@ namespace SelsaRa
                 }
                 // SensorLUTempty stays 0 if no slot matches.
                 TmpString = "WD " + (SensorLUTempty).ToString() + " " + EditWL_TextBox.Text;
-                if (!tmpSWT.SendCommand(TmpString, "*", out Reply))
+                if (!SW.SendCommand(TmpString, "*", out Reply))
                 {
                     GlobalFunctions.MessagePopUp("Failed Add WaveLendth: $" + TmpString + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
                     return;
                 }
-                if (!tmpSWT.SaveCurrentState(false))
+                if (!SW.SaveCurrentState(false))
                 {
                     GlobalFunctions.MessagePopUp("Failed Save New WaveLendth", ref LinkToFile, this.Text);
                     return;
@@ -166,12 +166,12 @@ namespace SelsaRa
                 // WL changes the wavelength value of the active slot rather than of a chosen
                 // index.
                 TmpString = "WL " + EditWL_TextBox.Text;
-                if (!tmpSWT.SendCommand(TmpString, "*", out Reply))
+                if (!SW.SendCommand(TmpString, "*", out Reply))
                 {
                     GlobalFunctions.MessagePopUp("Failed Modify WaveLendth: $" + TmpString + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
                     return;
                 }
-                if (!tmpSWT.SaveCurrentState(false))
+                if (!SW.SaveCurrentState(false))
                 {
                     GlobalFunctions.MessagePopUp("Failed Save Modify WaveLendth", ref LinkToFile, this.Text);
                     return;
@@ -186,7 +186,7 @@ namespace SelsaRa
 
                 // If the active wavelength is the one being removed, the head is switched to
                 // another listed slot before the erase is sent.
-                if (currentIndexSelected == tmpSWT.currentSensor.WL_CurrentIndex)
+                if (currentIndexSelected == SW.currentSensor.WL_CurrentIndex)
                 {
                     // we want to remove current wanted
                     // change to the first wavelen in lUT
@@ -197,7 +197,7 @@ namespace SelsaRa
                         index = LUT_WL_UsedList_OriginalList[1];
                     index++;// The Index of the Sensor is one more than on computer!!
                     TmpString = "WI " + index.ToString();
-                    if (!tmpSWT.SendCommand(TmpString, "*", out Reply))
+                    if (!SW.SendCommand(TmpString, "*", out Reply))
                     {
                         GlobalFunctions.MessagePopUp("Failed Remove WaveLendth: $" + TmpString + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
                         return;
@@ -207,7 +207,7 @@ namespace SelsaRa
 
                 // remove the WL on the Sensor
                 TmpString = "WE " + currentIndexSelected.ToString();
-                if (!tmpSWT.SendCommand(TmpString, "*", out Reply))
+                if (!SW.SendCommand(TmpString, "*", out Reply))
                 {
                     GlobalFunctions.MessagePopUp("Failed Remove WaveLendth: $" + TmpString + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
 
@@ -215,7 +215,7 @@ namespace SelsaRa
                 }
 
                 // update Commputer memory about wavelenths after remove
-                if (!tmpSWT.SaveCurrentState(false))
+                if (!SW.SaveCurrentState(false))
                 {
                     GlobalFunctions.MessagePopUp("Failed Save New WaveLendth", ref LinkToFile, this.Text);
                     return;
@@ -241,8 +241,8 @@ namespace SelsaRa
         /// </summary>
         private void ModifyWL_FormClosed(object sender, FormClosedEventArgs e)
         {
-            tmpSWT.ReadWavelengths();
-            tmpSWT.StartMeasurementFunc();
+            SW.ReadWavelengths();
+            SW.StartMeasurementFunc();
         }
 
         private void EditWL_TextBox_TextChanged_1(object sender, EventArgs e)

@@ -38,13 +38,13 @@ namespace SelsaRa
 
         public StreamWriter TelnetLogFile;
 
-        SensorWindow tmpSWT;
+        SensorWindow SW;
 
         public Socket MySocket;
         public TelnetConnection(string Hostname, int Port, out bool OK, SensorWindow SWT)
         {
 			TelnetLogFileEn = GlobalFunctions.DebugModeEn;
-            tmpSWT = SWT ;
+            SW = SWT ;
             TelnetLogFile = null;
             try
             {
@@ -199,7 +199,7 @@ namespace SelsaRa
                         return false;
 
                     case WaitReplyState.WaitEchoCMD:
-                    	if(tmpSWT.TelnetEchoEnFlag)
+                    	if(SW.TelnetEchoEnFlag)
                     	{
                     		if(ultimateReplay.Contains(inCMD))
                     		{

@@ -33,7 +33,7 @@ namespace SelsaRa
     /// </summary>
     private System.Windows.Forms.Timer TimerZeroingState = new Timer();
     public StreamWriter LinkToFile;
-    private SensorWindow tmpSWT;
+    private SensorWindow SW;
     /// <summary>
     /// Count of PROCESSING ticks, shown as elapsed seconds.
     /// </summary>
@@ -69,8 +69,8 @@ namespace SelsaRa
     public ZeroingForm(SensorWindow SWT)
     {
       InitializeComponent();
-      tmpSWT = SWT;
-      LinkToFile = tmpSWT.SensorBufferFile;
+      SW = SWT;
+      LinkToFile = SW.SensorBufferFile;
 
       ZeroingStatusLabel.Visible = false;
       SaveZeroingButton.Enabled = false;
@@ -80,8 +80,8 @@ namespace SelsaRa
       // No control box, so the form can only be left through Exit or Save, which restart the
       // sensor window's measurement.
       this.ControlBox = false;
-      this.Text = "Zeroing Instrument -  " + tmpSWT.currentSensor.Name +
-                  " (s/n:" + tmpSWT.currentSensor.SerialNumber + ")";
+      this.Text = "Zeroing Instrument -  " + SW.currentSensor.Name +
+                  " (s/n:" + SW.currentSensor.SerialNumber + ")";
     }
 
     /// <summary>
@@ -92,9 +92,9 @@ namespace SelsaRa
     {
       TimerZeroingState.Stop();
       Close();
-      tmpSWT.CheckEnergyPowerState();
-      tmpSWT.StartMeasurementFunc();
-      tmpSWT.Zeroing_ToolStripMenuItem.Enabled = true;
+      SW.CheckEnergyPowerState();
+      SW.StartMeasurementFunc();
+      SW.Zeroing_ToolStripMenuItem.Enabled = true;
     }
     #region Windows Form Designer generated code
     /// <summary>
@@ -245,7 +245,7 @@ namespace SelsaRa
       {
         case ZeroingState.ABORT:
           cmd = "ZA"; //ZeroAbort
-          if (!tmpSWT.SendCommand(cmd, "*", out ans))
+          if (!SW.SendCommand(cmd, "*", out ans))
           {
             GlobalFunctions.MessagePopUp("Failed abort zeroing: $" + cmd + "->" + ans.Substring(1), ref LinkToFile, this.Text);
             break;
@@ -255,9 +255,9 @@ namespace SelsaRa
           break;
         case ZeroingState.START:
           // Meters other than PY type are first put in mode "HS 4" before zeroing is entered.
-          if (tmpSWT.currentSensor.Type != SensorWindow.SensorType.PY)
+          if (SW.currentSensor.Type != SensorWindow.SensorType.PY)
           {
-            if (!tmpSWT.SendCommand("HS 4", "*", out ans))
+            if (!SW.SendCommand("HS 4", "*", out ans))
             {
               GlobalFunctions.MessagePopUp("Failed start measuring mode: $HS 4->" + ans.Substring(1), ref LinkToFile, this.Text);
               ZeroingSt = ZeroingState.ERROR;
@@ -265,7 +265,7 @@ namespace SelsaRa
             }
           }
           cmd = "ZE"; //ZeroEnterMode
-          if (!tmpSWT.SendCommand(cmd, "*", out ans))
+          if (!SW.SendCommand(cmd, "*", out ans))
           {
             GlobalFunctions.MessagePopUp("Failed start zeroing: $" + cmd + "->" + ans.Substring(1), ref LinkToFile, this.Text);
             ZeroingSt = ZeroingState.ERROR;
@@ -287,7 +287,7 @@ namespace SelsaRa
           cmd = "ZQ"; //ZeroQuery
           // The expected reply prefix is "*ZEROING"; a reply that matches but carries FAILED or
           // COMPLETED ends polling.
-          if (!tmpSWT.SendCommand(cmd, "*ZEROING", out ans))
+          if (!SW.SendCommand(cmd, "*ZEROING", out ans))
           {
             GlobalFunctions.MessagePopUp("Failed zeroing: $" + cmd + "->" + ans.Substring(1), ref LinkToFile, this.Text);
             ZeroingSt = ZeroingState.ERROR;
@@ -349,7 +349,7 @@ namespace SelsaRa
       string ans;
       // Save is enabled only after a completed run; success closes the form, failure leaves it
       // open for a retry or Exit.
-      if (!tmpSWT.SendCommand(cmd, "*SAVED", out ans))
+      if (!SW.SendCommand(cmd, "*SAVED", out ans))
       {
         GlobalFunctions.MessagePopUp("Failed save zeroing: $" + cmd + "->" + ans.Substring(1), ref LinkToFile, this.Text);
         return;
