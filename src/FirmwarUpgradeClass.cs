@@ -15,7 +15,7 @@ namespace SelsaRa
     {
         private SensorWindow SW;
 
-        private Form ProgressBarMy;
+        private Form MessagesBanner;
         private Label OnLneMessages;
         private int CommandCounter;
         private int CommandCounterForProgressBar;
@@ -83,25 +83,25 @@ namespace SelsaRa
         private void CreateFormForFirmwarUpgradeMessagesBanner()
         {
 
-            ProgressBarMy = new Form();
+            MessagesBanner = new Form();
 
-            ProgressBarMy.StartPosition = FormStartPosition.Manual;
+            MessagesBanner.StartPosition = FormStartPosition.Manual;
 
-            ProgressBarMy.Location = new Point(SW.Location.X + SW.Size.Width /3, SW.Location.Y + SW.Size.Height/3);
+            MessagesBanner.Location = new Point(SW.Location.X + SW.Size.Width /3, SW.Location.Y + SW.Size.Height/3);
 
-            ProgressBarMy.Size = new Size(1, 1);
+            MessagesBanner.Size = new Size(1, 1);
 
-            ProgressBarMy.AutoSize = true;
+            MessagesBanner.AutoSize = true;
 
-            ProgressBarMy.ControlBox = false;
+            MessagesBanner.ControlBox = false;
 
-            ProgressBarMy.Show();
+            MessagesBanner.Show();
 
             OnLneMessages = new Label();
 
             OnLneMessages.TextAlign = ContentAlignment.MiddleCenter;
 
-            ProgressBarMy.Controls.Add(OnLneMessages);
+            MessagesBanner.Controls.Add(OnLneMessages);
 
             OnLneMessages.Text = "";
 
@@ -179,9 +179,9 @@ namespace SelsaRa
                 // further tick occurs.
                 case FirmwarUpgradeState.IDLE:
 
-                    if (ProgressBarMy != null)
+                    if (MessagesBanner != null)
                     {
-                        ProgressBarMy.Close();
+                        MessagesBanner.Close();
                     }
 
 
@@ -300,11 +300,11 @@ namespace SelsaRa
 
                     // The device must answer the class query and report BOOT mode before any flash
                     // command is sent.
-                    bool cc = (connected) ? SW.CheckClassDevice() : false;
+                    bool ClassRead = (connected) ? SW.CheckClassDevice() : false;
 
-                    bool cm = (cc) ? (SW.DeviceMode == MainWindow.DeviceMode.BOOT) : false;
+                    bool InBootMode = (ClassRead) ? (SW.DeviceMode == MainWindow.DeviceMode.BOOT) : false;
 
-                    if (cm == true)
+                    if (InBootMode == true)
                     {
                         TimerForFirmwarUpgradeSM.Interval = 1;
 
@@ -337,9 +337,7 @@ namespace SelsaRa
                                     // character is dropped and the rest is parsed as hex. If
                                     // parsing fails, the empty catch keeps the address chosen
                                     // above.
-                                    string temp_substr1 = str.Replace(" ", "").Replace("\r", "").Replace("\n", "");
-                                    string astr_output = temp_substr1.Substring(1);
-                                    FlashStartAddress = Convert.ToInt32(astr_output, 16);
+                                    FlashStartAddress = Convert.ToInt32(str.Replace(" ", "").Replace("\r", "").Replace("\n", "").Substring(1), 16);
                                 }
                             }
 
@@ -391,8 +389,8 @@ namespace SelsaRa
                         long BytesInFileCounter = br.BaseStream.Length;
 
                         // One spare 0xFF byte completes the last word of an odd-sized file.
-                        byte[] b = new byte[BytesInFileCounter + 1];
-                        b[BytesInFileCounter] = 0xFF;
+                        byte[] FileBytes = new byte[BytesInFileCounter + 1];
+                        FileBytes[BytesInFileCounter] = 0xFF;
                         int minPacketForCurrentUpgradeMethod = IsLittleEndian ? 2 : 4;  
                         int bytesInStrRaw = bytesInStr * minPacketForCurrentUpgradeMethod;
                         int minPacketForCurrentMetodChecksum = IsLittleEndian ? 2 : 4;
@@ -400,26 +398,26 @@ namespace SelsaRa
                         int BytesInStrCnt = bytesInStrRaw / (IsLittleEndian ? 1 : 2);
                         int dd;
                         for (dd = 0; dd < BytesInFileCounter; dd++)
-                            b[dd] = br.ReadByte();
+                            FileBytes[dd] = br.ReadByte();
                         br.Close();
 
                         long TheEndOddBytesCounter = 0;
 
-                        // i is the number of command lines. A partial final line counts as one
-                        // more line. Its data words (two bytes each) are kept and the words past
+                        // LinesCount is the number of command lines. A partial final line counts as
+                        // one more line. Its data words (two bytes each) are kept and the words past
                         // them are filled with 0xFF, which matches erased flash.
-                        long i = BytesInFileCounter / BytesInStrCnt;
-                        if (BytesInFileCounter > i * BytesInStrCnt)
+                        long LinesCount = BytesInFileCounter / BytesInStrCnt;
+                        if (BytesInFileCounter > LinesCount * BytesInStrCnt)
                         {
-                            TheEndOddBytesCounter = (BytesInFileCounter - (i * BytesInStrCnt) + 1) / 2;
-                            i += 1;
+                            TheEndOddBytesCounter = (BytesInFileCounter - (LinesCount * BytesInStrCnt) + 1) / 2;
+                            LinesCount += 1;
                         }
 
                         dd = 0;
 
                         char[] BinCommandStringArray = new char[commandLen];
 
-                        while (dd < i)
+                        while (dd < LinesCount)
                         {
                             int temp_index = 0;
                             long CalculateChecksum = 0;
@@ -427,39 +425,39 @@ namespace SelsaRa
                             BinCommandStringArray[temp_index++] = BinCommandString[0];
                             BinCommandStringArray[temp_index++] = BinCommandString[1];
 
-                            byte prs, mlt;
+                            byte LowByte, HighByte;
                             for (int k = 0; k < bytesInStr; k++)
                             {
-                                prs = 0;
-                                mlt = 0;
+                                LowByte = 0;
+                                HighByte = 0;
 
-                                if (dd == i - 1)
+                                if (dd == LinesCount - 1)
                                     if ((TheEndOddBytesCounter != 0) && (k >= TheEndOddBytesCounter))
                                     {
-                                        prs = (byte)(255);
-                                        mlt = (byte)(255);
+                                        LowByte = 255;
+                                        HighByte = 255;
                                     }
                                     else
                                     {
-                                        prs = b[MultipleByteForArray + k * 2];
-                                        mlt = b[MultipleByteForArray + (k * 2 + 1)];
+                                        LowByte = FileBytes[MultipleByteForArray + k * 2];
+                                        HighByte = FileBytes[MultipleByteForArray + (k * 2 + 1)];
                                     }
                                 else
                                 {
-                                    prs = b[MultipleByteForArray + k * 2];
-                                    mlt = b[MultipleByteForArray + (k * 2 + 1)];
+                                    LowByte = FileBytes[MultipleByteForArray + k * 2];
+                                    HighByte = FileBytes[MultipleByteForArray + (k * 2 + 1)];
                                 }
 
                                 // Each word is built as second byte << 8 plus first byte. For the
                                 // bytes 0x34, 0x12 the word is 0x1234, so ASCII sends "1234".
                                 // Binary sends the char 0x12 and then the char 0x34.
-                                int value = mlt << 8;
-                                value += prs;
+                                int value = HighByte << 8;
+                                value += LowByte;
 
                                if (IsLittleEndian)
                                 {
-                                    BinCommandStringArray[temp_index++] = (char)mlt;
-                                    BinCommandStringArray[temp_index++] = (char)prs;
+                                    BinCommandStringArray[temp_index++] = (char)HighByte;
+                                    BinCommandStringArray[temp_index++] = (char)LowByte;
                                 }
                                 else
                                 {
@@ -505,9 +503,7 @@ namespace SelsaRa
 
                             dd++;
 
-                            string str22 = new string(BinCommandStringArray);
-
-                            CommandsStringsListForUpgrade.Add(str22);
+                            CommandsStringsListForUpgrade.Add(new string(BinCommandStringArray));
 
 
                         }
@@ -615,14 +611,14 @@ namespace SelsaRa
                         CommandCounterForProgressBar++;
                         int MemoryAdressForDisplay = FlashStartAddress;
 
-                        double  res, temp_double;
+                        double  LinesToWrite, Progress;
                         
                         // The percentage counts only the lines that are actually written, because
                         // the empty lines are left out of the total.
-                        res  = (double)CommandsStringsListForUpgrade.Count - counter_empty_commands;
-                        temp_double = (CommandCounterForProgressBar / res);
+                        LinesToWrite  = (double)CommandsStringsListForUpgrade.Count - counter_empty_commands;
+                        Progress = (CommandCounterForProgressBar / LinesToWrite);
 
-                        OnLneMessages.Text = warningMessage + "\nProgramming ...\n" + (100 * temp_double).ToString("0") + "%";
+                        OnLneMessages.Text = warningMessage + "\nProgramming ...\n" + (100 * Progress).ToString("0") + "%";
 
                         // Empty lines are skipped without being sent. Skipping them breaks the
                         // write sequence, so the flag forces a new "FA" before the next line that
@@ -726,7 +722,7 @@ namespace SelsaRa
 
                 case FirmwarUpgradeState.DO_RECONNECT:
 
-                    ProgressBarMy.Close();
+                    MessagesBanner.Close();
 
                     // Reconnection is tried again up to 10 times, 500 ms apart. If the last try
                     // fails too, the upgrade ends with an error.

@@ -165,7 +165,7 @@ namespace DalviTor.Tests
             type.GetField("FileName", all).SetValue(upgrade, Path.GetFileName(FirmwareFile));
             type.GetMethod("FirmwarUpgradeStateMachine").Invoke(upgrade, null);
             ((Timer)type.GetField("TimerForFirmwarUpgradeSM", all).GetValue(upgrade)).Stop();
-            ((Form)type.GetField("ProgressBarMy", all).GetValue(upgrade)).Close();
+            ((Form)type.GetField("MessagesBanner", all).GetValue(upgrade)).Close();
             return (List<string>)type.GetField("CommandsStringsListForUpgrade", all).GetValue(upgrade);
         }
 
