@@ -908,7 +908,7 @@ namespace SelsaRa
         private void SetupDeviceToolStripMenuItem_Click(object sender, EventArgs e)
         {
 
-            bool WasInMeasurmentMode = (deviceSt == DeviceState.Measurement) ? true : false;
+            bool WasInMeasurmentMode = (deviceSt == DeviceState.Measurement);
             if (WasInMeasurmentMode) StopMeasurementFunc();
 
             SensorSetupDisplayView SSDW;
@@ -1046,7 +1046,7 @@ namespace SelsaRa
             }
             WaitChangesEnd();
             // Statistics timing stays adjustable in energy mode only for pyro sensors.
-            StatisticTimeChoiceComboBox.Enabled = (currentSensor.Type == SensorType.PY) ? (true) : (false);
+            StatisticTimeChoiceComboBox.Enabled = (currentSensor.Type == SensorType.PY);
             AdditionalData1.Visible = true;
             AdditionalData1.Text = "";
             SetMeasurementValueButton.Text = "Power";

@@ -351,7 +351,7 @@ namespace SelsaRa
             if (SendCommand(s, ""))
             {
                 this.EchoButton.Text = act ? "Echo Off" : "Echo On";
-                TelnetEchoEnFlag = act ? true : false;
+                TelnetEchoEnFlag = act;
             }
         }
 
@@ -961,7 +961,7 @@ namespace SelsaRa
                                     {
                                         // The float is read only outside raw ADC mode. Type 12
                                         // replaces it with a scaled ADC value.
-                                        currentValueMeasurement_in_fl = (float)BitConverter.ToSingle(HrecByteArray, tmpi + 4);
+                                        currentValueMeasurement_in_fl = BitConverter.ToSingle(HrecByteArray, tmpi + 4);
                                     }
                                     uint newTimeStampFromDevice = (uint)(HrecByteArray[tmpi + 1] | (HrecByteArray[tmpi + 1 + 1] << 8) | (HrecByteArray[tmpi + 1 + 2] << 16));
                                     switch (command_OR_statusByte)
@@ -984,7 +984,7 @@ namespace SelsaRa
                                                     // Dividing it by the local record rate from ccnt and
                                                     // dTime_uS (filled by type 0) gives the miss ratio.
                                                     // The reset happens only when freq is above 0.1.
-                                                    double fA = (double)(1.0e6 * ccnt) / dTime_uS;
+                                                    double fA = 1.0e6 * ccnt / dTime_uS;
                                                     CountMissPulseLabel.Text = (freq / fA).ToString("0.0000000");
                                                     dTime_uS = 0;
                                                     ccnt = 0;

@@ -295,7 +295,7 @@ namespace SelsaRa
             // slots do not pull the average down. For example, steps 1000 and 3000 with the rest 0
             // give 4000 / 2 = 2000 µs.
             double ActualAverageTime_us = StatisticTime_us_StepsArray.Sum();
-            double ActualStepsTime = (double)StatisticTime_us_StepsArray.Count(i => i != 0);
+            double ActualStepsTime = StatisticTime_us_StepsArray.Count(i => i != 0);
 
             double Tau = ActualAverageTime_us / ActualStepsTime;
             int TimeWnd = 1000; // 1 sec
@@ -844,8 +844,8 @@ namespace SelsaRa
         /// </summary>
         private void PrepareAndPrintData(string ANS, int TimeOutUs, bool StatisticEn)
         {
-            double Xs = 0.0;
-            string ParseExcptMessage = "";
+            double Reading = 0.0;
+            string ReadingText = "";
 
             try
             {
@@ -860,7 +860,7 @@ namespace SelsaRa
 
                 if (currentSensor.Type == SensorType.WM)
                 {
-                    bool WFAST_Quire = false;
+                    bool OverRange = false;
                     try
                     {
                         // WM reply words: 0 is T in, 1 is T out, 2 is flow, 3 is power or "OVER",
@@ -877,9 +877,9 @@ namespace SelsaRa
                                 T_IN_Current = Convert.ToDouble(words[0]);
                                 T_OUT_Current = Convert.ToDouble(words[1]);
                                 FLOW_Current = Convert.ToDouble(words[2]);
-                                ParseExcptMessage = words[3];
-                                WFAST_Quire = ParseExcptMessage.Contains("OVER");
-                                Xs = (WFAST_Quire) ? 0 : Convert.ToDouble(ParseExcptMessage);
+                                ReadingText = words[3];
+                                OverRange = ReadingText.Contains("OVER");
+                                Reading = (OverRange) ? 0 : Convert.ToDouble(ReadingText);
                                 BulkValue = Convert.ToDouble(words[4]);
                                 BulkIn = Convert.ToDouble(words[5]);
                                 BulkInSteadyError = Convert.ToDouble(words[6]);
@@ -893,33 +893,33 @@ namespace SelsaRa
                             {
 
                             }
-                            BulkData = (words[lastWordIndex].Contains("1")) ? true : false;
+                            BulkData = words[lastWordIndex].Contains("1");
                             // A reply whose flag word lacks "1" is dropped completely: no chart,
                             // log or statistics.
                             if (!BulkData) return;
                             AdditionalData1.Text = BulkValue.ToString("0.00°C");
                             AdditionalData2.Text = T_OUT_Current.ToString("0.00°C");
                             AdditionalData3.Text = FLOW_Current.ToString("0.00 l/m");
-                            AddNewDataOnChart(Xs, FLOW_Current, T_IN_Current, T_OUT_Current, T_OUT_Current - T_IN_Current);
+                            AddNewDataOnChart(Reading, FLOW_Current, T_IN_Current, T_OUT_Current, T_OUT_Current - T_IN_Current);
                         }
 
                         // A limit of 0 or less turns off that check. Red marks a limit exceeded or
                         // an "OVER" reply.
-                        MeasurementValueLabel.ForeColor = ((WFAST_Quire) || ((Xs > WFAlimits.UserPowerMax) && (WFAlimits.UserPowerMax > 0))) ? Color.Red : Color.Black;
+                        MeasurementValueLabel.ForeColor = ((OverRange) || ((Reading > WFAlimits.UserPowerMax) && (WFAlimits.UserPowerMax > 0))) ? Color.Red : Color.Black;
                         AdditionalData3.ForeColor = ((FLOW_Current < WFAlimits.FlowRateMin) && (WFAlimits.FlowRateMin > 0)) || ((FLOW_Current > WFAlimits.FlowRateMax) && (WFAlimits.FlowRateMax > 0)) ? Color.Red : Color.Black;
                         AdditionalData2.ForeColor = ((T_OUT_Current - T_IN_Current > WFAlimits.DeltaTemperatureMax) && (WFAlimits.DeltaTemperatureMax > 0)) ? Color.Red : Color.Black;
                         AdditionalData1.ForeColor = (((T_OUT_Current - T_IN_Current > WFAlimits.DeltaTemperatureMax) && (WFAlimits.DeltaTemperatureMax > 0)) || ((T_IN_Current > WFAlimits.InputTemperatureMax) && (WFAlimits.InputTemperatureMax > 0))) ? Color.Red : Color.Black;
                     }
                     catch
                     {
-                        Xs = 0;
+                        Reading = 0;
                     }
                 }
                 else
                 {
-                    ParseExcptMessage = ANS.Substring(1);
-                    Xs = System.Convert.ToDouble(ParseExcptMessage);
-                    AddNewDataOnChart(Xs);
+                    ReadingText = ANS.Substring(1);
+                    Reading = System.Convert.ToDouble(ReadingText);
+                    AddNewDataOnChart(Reading);
                 }
 
                 // The first parsed reading after start is thrown away and not logged or counted.
@@ -943,35 +943,35 @@ namespace SelsaRa
                 {
                     if (currentSensor.Type == SensorType.WM)
                     {
-                        SensorDataFileCSV.WriteLine((TimeStampMeas).ToString("0") + "," + T_IN_Current.ToString("0.000") + "," + T_OUT_Current.ToString("0.000") + "," + FLOW_Current.ToString("0.000") + "," + Xs.ToString("0.00000E0"));
+                        SensorDataFileCSV.WriteLine((TimeStampMeas).ToString("0") + "," + T_IN_Current.ToString("0.000") + "," + T_OUT_Current.ToString("0.000") + "," + FLOW_Current.ToString("0.000") + "," + Reading.ToString("0.00000E0"));
                     }
                     else
                     {
-                        SensorDataFileCSV.WriteLine((TimeStampMeas).ToString("0.000") + "," + Xs.ToString("0.000E0") + "," + GlobalFunctions.CurrentUnitsSuffix(currentSensor.CurrentUnit));
+                        SensorDataFileCSV.WriteLine((TimeStampMeas).ToString("0.000") + "," + Reading.ToString("0.000E0") + "," + GlobalFunctions.CurrentUnitsSuffix(currentSensor.CurrentUnit));
                     }
                 }
                 if (null != DebugDataFileCSV)
                 {
                     if (currentSensor.Type == SensorType.WM)
                     {
-                        DebugDataFileCSV.WriteLine((TimeStampMeas).ToString("0.000") + "," + Xs.ToString("0.00000E0") + "," + BulkValue.ToString("0.000") + "," + T_IN_Current.ToString("0.000") + "," + T_OUT_Current.ToString("0.000") +
+                        DebugDataFileCSV.WriteLine((TimeStampMeas).ToString("0.000") + "," + Reading.ToString("0.00000E0") + "," + BulkValue.ToString("0.000") + "," + T_IN_Current.ToString("0.000") + "," + T_OUT_Current.ToString("0.000") +
                                                    "," + BulkIn.ToString("0.000") + "," + FLOW_Current.ToString("0.000") + "," + BulkOut.ToString("0.000") + "," +
                                                    BulkSensitivityFactor.ToString("0") + "," + BulkInSteadyError.ToString("0") + "," + BulkRespSteadyError.ToString("0.000") + "," + BulkFlow.ToString("0.0000"));
                     }
                     else
                     {
-                        DebugDataFileCSV.WriteLine((TimeStampMeas).ToString("0.000") + "," + Xs.ToString("0.000E0") + "," + GlobalFunctions.CurrentUnitsSuffix(currentSensor.CurrentUnit));
+                        DebugDataFileCSV.WriteLine((TimeStampMeas).ToString("0.000") + "," + Reading.ToString("0.000E0") + "," + GlobalFunctions.CurrentUnitsSuffix(currentSensor.CurrentUnit));
                     }
                 }
 
                 // Sample and step time go into the same slot. PrintCurrentValueAndStaticsticData
                 // reads this slot and then advances the pointer.
-                StatisticCurrentValueArray[StatisticArrayPointer] = Xs;
+                StatisticCurrentValueArray[StatisticArrayPointer] = Reading;
                 StatisticTime_us_StepsArray[StatisticArrayPointer] = TimeOutUs;
                 // The reading's decimal exponent becomes a scale factor. For example, "1.234E-3"
                 // gives "1E-3", which is 0.001. A reply with no 'E' makes Substring throw, and the
                 // catch shows the raw text instead of the value.
-                string pow10 = "1" + ParseExcptMessage.Substring(ParseExcptMessage.IndexOf('E'));
+                string pow10 = "1" + ReadingText.Substring(ReadingText.IndexOf('E'));
                 double ExponentFactor = Convert.ToDouble(pow10);
 
                 PrintCurrentValueAndStaticsticData(ExponentFactor, StatisticEn);
@@ -982,12 +982,12 @@ namespace SelsaRa
             catch
             {
                 // An "OVER" reply also zeroes the two temperature labels.
-                if (ParseExcptMessage.Contains("OVER"))
+                if (ReadingText.Contains("OVER"))
                 {
                     AdditionalData1.Text = (0).ToString("0.00°C");
                     AdditionalData2.Text = (0).ToString("0.00°C");
                 }
-                try { MeasurementValueLabel.Text = ParseExcptMessage; }
+                try { MeasurementValueLabel.Text = ReadingText; }
                 catch { MeasurementValueLabel.Text = ""; }
             }
         }

@@ -248,7 +248,7 @@ namespace SelsaRa
         /// </summary>
         private void ChangeFreqForLowFreqPowerMode()
         {
-            double FreqMicroSec = 0;
+            double PeriodMicroSec = 0;
 
             try
             {
@@ -257,8 +257,8 @@ namespace SelsaRa
                 
                 // Only values from 5000 to 100000 mHz are accepted, the 5 to 100 Hz range named
                 // in the message.
-                double PulseWidth_mSec = Math.Round(Convert.ToDouble(Val) * 1000.0, 0);
-                if (PulseWidth_mSec > 100000 || PulseWidth_mSec < 5000)
+                double Freq_mHz = Math.Round(Convert.ToDouble(Val) * 1000.0, 0);
+                if (Freq_mHz > 100000 || Freq_mHz < 5000)
                 {
                     GlobalFunctions.MessagePopUp("Frequency from 5-100Hz", ref SensorBufferFile, Text);
                     // After a rejected value, the box is refreshed from the device so it does not
@@ -269,10 +269,10 @@ namespace SelsaRa
 
                 // Worked example: 10 Hz times 1000 gives 10000, and 1e9 / 10000 gives a period of
                 // 100000 µs.
-                FreqMicroSec = Math.Round(1000000000 / (PulseWidth_mSec), 0);
+                PeriodMicroSec = Math.Round(1000000000 / (Freq_mHz), 0);
                 string Reply;
 
-                if (!SendCommand("AAPC " + FreqMicroSec.ToString("0"), "*", out Reply))
+                if (!SendCommand("AAPC " + PeriodMicroSec.ToString("0"), "*", out Reply))
                 {
                     return;
                 }
@@ -282,7 +282,7 @@ namespace SelsaRa
                 GetFreqOfLowFreqPowerMode();
 
                
-                if (!Reply.Contains(FreqMicroSec.ToString("0")))
+                if (!Reply.Contains(PeriodMicroSec.ToString("0")))
                 {
                     return;
                 }
@@ -311,15 +311,15 @@ namespace SelsaRa
             try
             {
                 Reply = Reply.Replace(" ", "").Replace("*", "").Replace("\r", "").Replace("\n", "");
-                double FreqMicroSec = Convert.ToDouble(Reply);
-                string PulseWidth_mSec = ((1000000 / FreqMicroSec)).ToString("0.000");
+                double PeriodMicroSec = Convert.ToDouble(Reply);
+                string FreqHzText = ((1000000 / PeriodMicroSec)).ToString("0.000");
                 PulseWidthGroupBox.Visible = true;
                 PulseWidthGroupBox.Text = "Frequency(Hz)";
                 // The handlers are detached while Text and Items are set, so filling the box does
                 // not send a new frequency back to the device.
                 PulseWidthComboBox.SelectedIndexChanged -= new System.EventHandler(PulseWidthIndexChanged);
                 PulseWidthComboBox.Leave -= new System.EventHandler(PulseWidthIndexChanged);
-                PulseWidthComboBox.Text = PulseWidth_mSec;
+                PulseWidthComboBox.Text = FreqHzText;
                 PulseWidthComboBox.Items.Clear();
 
                 // The list has 96 entries, covering 5 to 100 Hz inclusive.
@@ -403,7 +403,7 @@ namespace SelsaRa
         public void WarningsFlowLimitsReading(out WFA_Limits limits)
         {
             string Reply;
-            WFA_Limits test = new WFA_Limits();
+            WFA_Limits ReadLimits = new WFA_Limits();
             if (DeviceClass == MainWindow.DeviceClass.WFM)
             {
                 // A WFM device answers FL with only the minimum and maximum flow, so the
@@ -413,11 +413,11 @@ namespace SelsaRa
                     try
                     {
                         string[] sub = Reply.Substring(1).Split(' ');
-                        test.FlowRateMin = Convert.ToDouble(sub[0]);
-                        test.FlowRateMax = Convert.ToDouble(sub[1]);
-                        test.InputTemperatureMax = 0;
-                        test.DeltaTemperatureMax = 0;
-                        test.UserPowerMax = 0;
+                        ReadLimits.FlowRateMin = Convert.ToDouble(sub[0]);
+                        ReadLimits.FlowRateMax = Convert.ToDouble(sub[1]);
+                        ReadLimits.InputTemperatureMax = 0;
+                        ReadLimits.DeltaTemperatureMax = 0;
+                        ReadLimits.UserPowerMax = 0;
                     }
                     catch
                     {
@@ -434,18 +434,18 @@ namespace SelsaRa
                     try
                     {
                         string[] sub = Reply.Substring(1).Split(' ');
-                        test.FlowRateMin = Convert.ToDouble(sub[0]);
-                        test.FlowRateMax = Convert.ToDouble(sub[1]);
-                        test.InputTemperatureMax = Convert.ToUInt32(sub[2]);
-                        test.DeltaTemperatureMax = Convert.ToUInt32(sub[3]);
-                        test.UserPowerMax = Convert.ToUInt32(sub[4]);
+                        ReadLimits.FlowRateMin = Convert.ToDouble(sub[0]);
+                        ReadLimits.FlowRateMax = Convert.ToDouble(sub[1]);
+                        ReadLimits.InputTemperatureMax = Convert.ToUInt32(sub[2]);
+                        ReadLimits.DeltaTemperatureMax = Convert.ToUInt32(sub[3]);
+                        ReadLimits.UserPowerMax = Convert.ToUInt32(sub[4]);
                     }
                     catch
                     {
                     }
                 }
             }
-            limits = test;
+            limits = ReadLimits;
         }
 
         private void WM_GetTemperatureOffset()

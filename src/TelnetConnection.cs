@@ -278,7 +278,7 @@ namespace SelsaRa
 	}
 	public bool ConnectionStatus()
 	{
-		return (((tcpSocket != null) && (IsConnected))) ? true : false;
+		return ((tcpSocket != null) && (IsConnected));
 	}
 
 
