@@ -789,23 +789,22 @@ namespace SelsaRa
             // EnableFilter
             if (ChoiceFilterComboBox.SelectedIndex < 2)
             {
-                string StatusString, param1, param2;
+                string ExpectedReply, Position, Command;
                 if (currentSensor.FilterEN)
                 {
                     // With the filter on, "FQ n" is sent and the reply must echo "* n" followed by
                     // the first two list entries, separated by spaces.
-                    int inx = ChoiceFilterComboBox.SelectedIndex + 1;
-                    param1 = inx.ToString();
-                    StatusString = "* " + param1 + " " + ChoiceFilterComboBox.Items[0] + " " + ChoiceFilterComboBox.Items[1];
-                    param2 = "FQ " + param1;
+                    Position = (ChoiceFilterComboBox.SelectedIndex + 1).ToString();
+                    ExpectedReply = "* " + Position + " " + ChoiceFilterComboBox.Items[0] + " " + ChoiceFilterComboBox.Items[1];
+                    Command = "FQ " + Position;
                 }
                 else
                 {
-                    param1 = (ChoiceFilterComboBox.SelectedIndex + 1).ToString();
-                    StatusString = "*";
-                    param2 = "DQ " + param1;
+                    Position = (ChoiceFilterComboBox.SelectedIndex + 1).ToString();
+                    ExpectedReply = "*";
+                    Command = "DQ " + Position;
                 }
-                if (!SendCommand(param2, StatusString))
+                if (!SendCommand(Command, ExpectedReply))
                 {
                     res = false;
                 }
@@ -1225,17 +1224,14 @@ namespace SelsaRa
         {
             if (currentSensor.Type != SensorType.PY)
             {
-                string p = "ET " + (ThresholdComboBox.SelectedIndex + 1).ToString();
-                SendCommand(p, "*");
+                SendCommand("ET " + (ThresholdComboBox.SelectedIndex + 1).ToString(), "*");
             }
             else
             {
                 // For the pyro type the selected percentage is sent in hundredths, so "37%" sends
                 // "UT 3700". Text without a number throws.
                 int val = 100 * Convert.ToInt32(ThresholdComboBox.Text.Replace("%", ""));
-                string p;
-                p = "UT " + val.ToString();
-                SendCommand(p, "*");
+                SendCommand("UT " + val.ToString(), "*");
             }
             ResetEnergySM_Thermo();
             WaitChangesEnd();

@@ -266,10 +266,10 @@ namespace SelsaRa
                         if (NewVersion > DeviceVersion && DeviceVersion > 0)
                         {
                             // new version found!
-                            DialogResult res2 = MessageBox.Show("Found new firmware version!\nPlease update device firmware to support this feature!", InterfaceAddress,
+                            DialogResult Answer = MessageBox.Show("Found new firmware version!\nPlease update device firmware to support this feature!", InterfaceAddress,
                                        MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 
-                            if (res2 == DialogResult.OK)
+                            if (Answer == DialogResult.OK)
                             {
                                 StartUpgrade();
                             }
@@ -288,13 +288,13 @@ namespace SelsaRa
                     else
                     {
 
-                        DialogResult res2 = MessageBox.Show("Warning: Device is in Boot Mode. " + "\n\nPlease try the following:" + "\n\n1. Press \"Cancel\", disconnect power from the device and then restore power." + "Then try to reconnect to device – if you see the same warning message again, proceed to step 2." + "\n\n2. To upgrade device firmware, press \"Yes\"" + "\n\n3. To continue in Boot Mode, press \"No\"", InterfaceAddress, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+                        DialogResult Answer = MessageBox.Show("Warning: Device is in Boot Mode. " + "\n\nPlease try the following:" + "\n\n1. Press \"Cancel\", disconnect power from the device and then restore power." + "Then try to reconnect to device – if you see the same warning message again, proceed to step 2." + "\n\n2. To upgrade device firmware, press \"Yes\"" + "\n\n3. To continue in Boot Mode, press \"No\"", InterfaceAddress, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 
-                        if (res2 == DialogResult.Yes)
+                        if (Answer == DialogResult.Yes)
                         {
                             this.StartUpgrade();
                         }
-                        else if (res2 != DialogResult.No)
+                        else if (Answer != DialogResult.No)
                         {
                             res = false;
                             this.CloseFilesAndDisconnect(false);
@@ -488,7 +488,7 @@ namespace SelsaRa
 
             int string_offset = 0;
             String ReplyString;
-            String[] TmpStr2 = new String[15];
+            String[] Tokens = new String[15];
             int WLSel_Index = 0;
             int FirstIndex = 1;
 
@@ -521,24 +521,24 @@ namespace SelsaRa
                 // The reply is split on single spaces after collapsing repeats. CONTINUOUS replies
                 // carry min and max first, so the current index is token 3; DISCRETE replies carry
                 // it at token 1.
-                TmpStr2 = ReplyString.Split(' ');
+                Tokens = ReplyString.Split(' ');
 
                 // indexOffset for Continuous without wl indicator
                 string_offset = 0;
 
                 // Continuous and DISCRETE modes
-                if (TmpStr2[string_offset].Contains(CONTINUOUS)) // Continuous calibraion points
+                if (Tokens[string_offset].Contains(CONTINUOUS)) // Continuous calibraion points
                 {
                     string_offset = 3;
 
-                    currentSensor.WL_MIN = Convert.ToInt32(TmpStr2[1]);
-                    currentSensor.WL_MAX = Convert.ToInt32(TmpStr2[2]);
+                    currentSensor.WL_MIN = Convert.ToInt32(Tokens[1]);
+                    currentSensor.WL_MAX = Convert.ToInt32(Tokens[2]);
                     currentSensor.CurveTypeWL = WL_CurveType.CONTINUOUS;
                     // Limits on user wavelengths: 6 in continuous mode, 5 in discrete mode. Add...
                     // is offered only below this count.
                     currentSensor.WL_MaxNumber = 6;
                 }
-                else if (TmpStr2[string_offset].Contains(DISCRETE)) // Discrete calibration wavelength
+                else if (Tokens[string_offset].Contains(DISCRETE)) // Discrete calibration wavelength
                 {
                     string_offset = 1;
 
@@ -552,12 +552,12 @@ namespace SelsaRa
 
 
                 // The device index is 1-based (FirstIndex = 1).
-                currentSensor.WL_CurrentIndex = Convert.ToInt32(TmpStr2[string_offset]);
+                currentSensor.WL_CurrentIndex = Convert.ToInt32(Tokens[string_offset]);
 
                 // len is the count of wavelength tokens after the index. For example, a DISCRETE
                 // reply of 8 tokens gives len 6, so a current index of 6 or more is clamped to 6
                 // and written back with WI.
-                int len = TmpStr2.Length - string_offset - 1;
+                int len = Tokens.Length - string_offset - 1;
 
                 if ((currentSensor.WL_CurrentIndex - FirstIndex) >= (len - 1))
                 {
@@ -581,9 +581,9 @@ namespace SelsaRa
 
                 // Every token after the index, including NONE, is kept in ListWLs so positions
                 // match the device slots.
-                for (int i2 = string_offset; i2 < TmpStr2.Length; i2++)
+                for (int i2 = string_offset; i2 < Tokens.Length; i2++)
                 {
-                    String CurrentStr = TmpStr2[i2];
+                    String CurrentStr = Tokens[i2];
 
                     //if not convertable, is wrong, fix
                     try
@@ -594,16 +594,16 @@ namespace SelsaRa
 
                             // fixing incorect wavelength readings
                             if (CurrWL > currentSensor.WL_MAX || CurrWL < currentSensor.WL_MIN)
-                                CurrentStr = "_" + TmpStr2[i2];
+                                CurrentStr = "_" + Tokens[i2];
                         }
                         else
                         {
-                            CurrentStr = TmpStr2[i2];
+                            CurrentStr = Tokens[i2];
                         }
                     }
                     catch
                     {
-                        CurrentStr = TmpStr2[i2];
+                        CurrentStr = Tokens[i2];
                     }
                     //add this new WLs to the list
                     currentSensor.ListWLs.Add(CurrentStr);
@@ -656,7 +656,7 @@ namespace SelsaRa
 
                 // Shows the raw token at the current slot, without the "_" prefix that the list
                 // may carry.
-                WavelengthsChoiceComboBox.Text = (WavelengthsChoiceComboBox.Items.Count == 0 ? " " : TmpStr2[string_offset + WLSel_Index]);
+                WavelengthsChoiceComboBox.Text = (WavelengthsChoiceComboBox.Items.Count == 0 ? " " : Tokens[string_offset + WLSel_Index]);
             }
             catch
             {
@@ -694,7 +694,7 @@ namespace SelsaRa
         private bool ReadRanges()
         {
             String ReplyString;
-            String[] TmpStr2 = new String[10];
+            String[] Tokens = new String[10];
             int NumberOfIndexes = 0;
             int SkipFirsttWords = 0;
 
@@ -724,11 +724,11 @@ namespace SelsaRa
                     NumberOfIndexes = -SkipFirsttWords + Convert.ToInt32(ReplyString.Substring(0, index_of_last_space).Trim());
                     ReplyString = ReplyString.Substring(index_of_last_space + 1);
                     ReplyString = GlobalFunctions.RemoveDoubleSpaces(ReplyString);
-                    TmpStr2 = ReplyString.Split(' ');
+                    Tokens = ReplyString.Split(' ');
 
                     RangeChoice.Items.Clear();
                     // update the ranges combo box
-                    RangeChoice.Items.AddRange(TmpStr2);
+                    RangeChoice.Items.AddRange(Tokens);
                     // The handler is still detached, so setting the selection does not send a
                     // range command.
                     RangeChoice.SelectedIndex = NumberOfIndexes;
@@ -745,7 +745,7 @@ namespace SelsaRa
                     case GlobalFunctions.SpecialMode.WFM_Mode:
                         try
                         {
-                            string CurrentRange = TmpStr2[NumberOfIndexes];
+                            string CurrentRange = Tokens[NumberOfIndexes];
                             double Mant;
                             double Exp;
                             GlobalFunctions.FromEngineeringFormatToVal(CurrentRange, out Mant, out Exp);
@@ -1037,11 +1037,11 @@ namespace SelsaRa
                     int NumberOfIndexes = Convert.ToInt32(ReplyString.Substring(0, index_of_last_space).Trim());
                     ReplyString = ReplyString.Substring(index_of_last_space + 1);
                     ReplyString = GlobalFunctions.RemoveDoubleSpaces(ReplyString);
-                    String[] TmpStr2 = ReplyString.Split(' ');
+                    String[] Tokens = ReplyString.Split(' ');
 
                     ChoiceFilterComboBox.Items.Clear();
-                    ChoiceFilterComboBox.Items.Add(TmpStr2[0]);
-                    ChoiceFilterComboBox.Items.Add(TmpStr2[1]);
+                    ChoiceFilterComboBox.Items.Add(Tokens[0]);
+                    ChoiceFilterComboBox.Items.Add(Tokens[1]);
 
                     // The device index is 1-based, while the combo box index is 0-based.
                     ChoiceFilterComboBox.SelectedIndex = NumberOfIndexes - 1;
@@ -1065,20 +1065,20 @@ namespace SelsaRa
         private bool ReadPyro_Coef()
         {
             String ReplyString;
-            String[] TmpStr2 = new String[2];
+            String[] Tokens = new String[2];
 
             if (SendCommand("KK", "", out ReplyString))
             {
                 int i = ReplyString.IndexOf('*');
                 ReplyString = ReplyString.Substring(i + 1).Trim();
                 ReplyString = GlobalFunctions.RemoveDoubleSpaces(ReplyString);
-                TmpStr2 = ReplyString.Split(' ');
+                Tokens = ReplyString.Split(' ');
                 try
                 {
                     // Pyroelectric coefficients; a missing or non-numeric token returns false,
                     // which the caller ignores.
-                    currentSensor.K_PYRO = Convert.ToDouble(TmpStr2[0]);
-                    currentSensor.C_PYRO = Convert.ToDouble(TmpStr2[1]);
+                    currentSensor.K_PYRO = Convert.ToDouble(Tokens[0]);
+                    currentSensor.C_PYRO = Convert.ToDouble(Tokens[1]);
                     return true;
                 }
                 catch
