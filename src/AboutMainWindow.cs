@@ -30,10 +30,9 @@ namespace SelsaRa
             this.AppNameHeader.Text = "DalviTor";
             this.VersionNumLabel.Text = "Version : 1.20";
             this.checkBoxTestMode.Checked = GlobalFunctions.DebugModeEn;
-            Size size = base.Size;
             // Height is cut to the OK button plus 80 px, so the Test Mode box at Y 661 lies below
             // the visible area.
-            Size newSize = new Size(size.Width, this.CloseAboutButton.Location.Y + 80);
+            Size newSize = new Size(base.Size.Width, this.CloseAboutButton.Location.Y + 80);
             base.AutoSize = false;
             base.Size = newSize;
             if (sender is SensorWindow)
@@ -42,8 +41,7 @@ namespace SelsaRa
                 this.OpenFromSensorMenu = true;
                 this.ver = this.SW.DeviceVersion;
                 this.SensorNameLabel.Visible = true;
-                string aboutText = this.SW.AboutText;
-                this.SensorNameLabel.Text = aboutText;
+                this.SensorNameLabel.Text = this.SW.AboutText;
                 // AutoSize on lets the width grow to fit the sensor text; the height is then
                 // trimmed again.
                 base.AutoSize = true;

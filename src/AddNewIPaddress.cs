@@ -191,15 +191,15 @@ namespace SelsaRa
     {
       InitializeComponent();
 
-      string[] sWithoutCombo = new string[256];
+      string[] octets = new string[256];
       for (int i = 0; i < 256 ; i++)
       {
-        sWithoutCombo[i] = i.ToString();
+        octets[i] = i.ToString();
       }
-      IP0_ComboBox.Items.AddRange(sWithoutCombo);
-      IP1_ComboBox.Items.AddRange(sWithoutCombo);
-      IP2_ComboBox.Items.AddRange(sWithoutCombo);
-      IP3_ComboBox.Items.AddRange(sWithoutCombo);
+      IP0_ComboBox.Items.AddRange(octets);
+      IP1_ComboBox.Items.AddRange(octets);
+      IP2_ComboBox.Items.AddRange(octets);
+      IP3_ComboBox.Items.AddRange(octets);
     }
 
     private void AddNewIP_Click(object sender, EventArgs e)

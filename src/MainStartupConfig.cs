@@ -61,10 +61,10 @@ namespace SelsaRa
 			COM_PortBR.Items.Clear();
 			COM_PortBR.Items.AddRange(GlobalFunctions.BaudRates);
 			string StringBaudRates;
-			int i_tmp;
-			GlobalFunctions.CheckBaudRate(new_param.BAUDRATE.ToString(), out StringBaudRates, out i_tmp);
-			// i_tmp is the position of the stored rate within BaudRates.
-			COM_PortBR.SelectedIndex = i_tmp;
+			int BaudRateIndex;
+			GlobalFunctions.CheckBaudRate(new_param.BAUDRATE.ToString(), out StringBaudRates, out BaudRateIndex);
+			// BaudRateIndex is the position of the stored rate within BaudRates.
+			COM_PortBR.SelectedIndex = BaudRateIndex;
 			// The handler is attached only after the initial selection is made, so loading the
 			// stored rate does not set need_save.
 			COM_PortBR.SelectedIndexChanged += new EventHandler(COM_PortBR_SelectedIndexChanged);

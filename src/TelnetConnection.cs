@@ -149,9 +149,9 @@ namespace SelsaRa
             // This stays the answer unless a state below replaces it.
             ANS = "?FAIL\r\n";
             TimeOutUs=0;
-            double timer2;
+            double ElapsedMs;
             StringBuilder sb = new StringBuilder();
-            DateTime T1 = DateTime.Now;
+            DateTime Start = DateTime.Now;
             
             char cmdSCPI1='*';   
             char cmdSCPI2='?';   
@@ -184,11 +184,11 @@ namespace SelsaRa
                     return false;
                 }
 
-               timer2 = DateTime.Now.Subtract(T1).TotalMilliseconds;
+               ElapsedMs = DateTime.Now.Subtract(Start).TotalMilliseconds;
                // This is reported in microseconds, so 6000 ms becomes 6,000,000, which fits in an
                // int.
-               TimeOutUs = Convert.ToInt32(1000 * timer2);
-               if (timer2 > TimeForWaitReplayMs) CurrentState =  WaitReplyState.TimeOut;
+               TimeOutUs = Convert.ToInt32(1000 * ElapsedMs);
+               if (ElapsedMs > TimeForWaitReplayMs) CurrentState =  WaitReplyState.TimeOut;
 
                 switch (CurrentState) // receive cycle automata
                 {
@@ -284,7 +284,7 @@ namespace SelsaRa
 
 	public bool ParseRAW_tcp(System.Collections.Generic.List<byte> data)
 	{
-	    int tmp;
+	    int Received;
 	    // When nothing is waiting, a probe decides whether the link is still up.
 	    if (tcpSocket.Available == 0)
 	    {
@@ -292,8 +292,8 @@ namespace SelsaRa
 	    }
 	    while (tcpSocket.Available > 0)
 	        {
-	            tmp = tcpSocket.GetStream().ReadByte();
-				data.Add((byte)tmp);
+	            Received = tcpSocket.GetStream().ReadByte();
+				data.Add((byte)Received);
 	        }
 	    return true;
 	}
@@ -332,25 +332,25 @@ namespace SelsaRa
 
         public void ParseTelnet(StringBuilder sb)
         {
-            int tmp, tmp2;
+            int Received, Verb;
             while (tcpSocket.Available > 0)
             {
-                tmp = tcpSocket.GetStream().ReadByte();
+                Received = tcpSocket.GetStream().ReadByte();
                 // ReadByte returns -1 at end of stream.
-                if(tmp==-1)
+                if(Received==-1)
                 	break;
-                switch (tmp)
+                switch (Received)
                 {
                     case (int)Verbs.IAC:
                         // interpret as command
-                        tmp2 = tcpSocket.GetStream().ReadByte();
-                        if(tmp2==-1)
+                        Verb = tcpSocket.GetStream().ReadByte();
+                        if(Verb==-1)
 							break;
-                        switch (tmp2)
+                        switch (Verb)
                         {
                             case (int)Verbs.IAC:
                                 // literal IAC = 255 escaped, so append char 255 to string
-                                sb.Append((char)tmp2);
+                                sb.Append((char)Verb);
 
                                 // An escaped IAC becomes a single data character, and the loop
                                 // goes on to the next byte.
@@ -369,9 +369,9 @@ namespace SelsaRa
                                 // SGA is answered DO. For other options, DO is answered WONT and
                                 // everything else DONT.
                                 if (opt == (int)Options.SGA)
-                                    tcpSocket.GetStream().WriteByte(tmp2 == (int)Verbs.DO ? (byte)Verbs.WILL : (byte)Verbs.DO);
+                                    tcpSocket.GetStream().WriteByte(Verb == (int)Verbs.DO ? (byte)Verbs.WILL : (byte)Verbs.DO);
                                 else
-                                    tcpSocket.GetStream().WriteByte(tmp2 == (int)Verbs.DO ? (byte)Verbs.WONT : (byte)Verbs.DONT);
+                                    tcpSocket.GetStream().WriteByte(Verb == (int)Verbs.DO ? (byte)Verbs.WONT : (byte)Verbs.DONT);
                                 // The reply is IAC, verb, option: three bytes that echo back the
                                 // option code.
                                 tcpSocket.GetStream().WriteByte((byte)opt);
@@ -380,7 +380,7 @@ namespace SelsaRa
                         break;
                     
                     default:
-                        sb.Append((char)tmp);
+                        sb.Append((char)Received);
                         break;
                 }
             }
