@@ -79,17 +79,17 @@ namespace SelsaRa
                 int counter = 0;
                 for (int j = 0; j < SW.currentSensor.WL_MaxNumber; j++)
                 {
-                    string tmpSt = SW.currentSensor.ListWLs[j];
+                    string Slot = SW.currentSensor.ListWLs[j];
                     // Example: slots ["800","NONE","1064"] produce rows 0 and 1, which map to
                     // slots 0 and 2.
-                    if (tmpSt.Contains("NONE"))
+                    if (Slot.Contains("NONE"))
                     {
                         continue;
                     }
                     else
                     {
                         LUT_WL_UsedList_OriginalList[counter++] = j;
-                        ListOf_WL_ListBox.Items.Add(tmpSt);
+                        ListOf_WL_ListBox.Items.Add(Slot);
                     }
                 }
             }
@@ -131,7 +131,7 @@ namespace SelsaRa
 
         private void ChangeWL_button_Click(object sender, EventArgs e)
         {
-            string Reply, TmpString;
+            string Reply, Command;
             if (ChangeType == SensorWindow.WL_ChangeType.ADD)
             {
                 // to add wavelen first look for the next empty Wavelength's Index and change that index
@@ -149,10 +149,10 @@ namespace SelsaRa
                     }
                 }
                 // SensorLUTempty stays 0 if no slot matches.
-                TmpString = "WD " + (SensorLUTempty).ToString() + " " + EditWL_TextBox.Text;
-                if (!SW.SendCommand(TmpString, "*", out Reply))
+                Command = "WD " + (SensorLUTempty).ToString() + " " + EditWL_TextBox.Text;
+                if (!SW.SendCommand(Command, "*", out Reply))
                 {
-                    GlobalFunctions.MessagePopUp("Failed Add WaveLendth: $" + TmpString + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
+                    GlobalFunctions.MessagePopUp("Failed Add WaveLendth: $" + Command + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
                     return;
                 }
                 if (!SW.SaveCurrentState(false))
@@ -165,10 +165,10 @@ namespace SelsaRa
             {
                 // WL changes the wavelength value of the active slot rather than of a chosen
                 // index.
-                TmpString = "WL " + EditWL_TextBox.Text;
-                if (!SW.SendCommand(TmpString, "*", out Reply))
+                Command = "WL " + EditWL_TextBox.Text;
+                if (!SW.SendCommand(Command, "*", out Reply))
                 {
-                    GlobalFunctions.MessagePopUp("Failed Modify WaveLendth: $" + TmpString + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
+                    GlobalFunctions.MessagePopUp("Failed Modify WaveLendth: $" + Command + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
                     return;
                 }
                 if (!SW.SaveCurrentState(false))
@@ -196,20 +196,20 @@ namespace SelsaRa
                     else if (ListOf_WL_ListBox.SelectedIndex != 1)
                         index = LUT_WL_UsedList_OriginalList[1];
                     index++;// The Index of the Sensor is one more than on computer!!
-                    TmpString = "WI " + index.ToString();
-                    if (!SW.SendCommand(TmpString, "*", out Reply))
+                    Command = "WI " + index.ToString();
+                    if (!SW.SendCommand(Command, "*", out Reply))
                     {
-                        GlobalFunctions.MessagePopUp("Failed Remove WaveLendth: $" + TmpString + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
+                        GlobalFunctions.MessagePopUp("Failed Remove WaveLendth: $" + Command + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
                         return;
                     }
 
                 }
 
                 // remove the WL on the Sensor
-                TmpString = "WE " + currentIndexSelected.ToString();
-                if (!SW.SendCommand(TmpString, "*", out Reply))
+                Command = "WE " + currentIndexSelected.ToString();
+                if (!SW.SendCommand(Command, "*", out Reply))
                 {
-                    GlobalFunctions.MessagePopUp("Failed Remove WaveLendth: $" + TmpString + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
+                    GlobalFunctions.MessagePopUp("Failed Remove WaveLendth: $" + Command + "->" + Reply.Substring(1), ref LinkToFile, this.Text);
 
                     return;
                 }

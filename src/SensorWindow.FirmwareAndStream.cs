@@ -827,19 +827,19 @@ namespace SelsaRa
                                         TempReceivedString = TempReceivedString.Remove(0, PositionOfEndOfStringChar + 1);
                                         try
                                         {
-                                            string[] ContinuousSendingMode3PacketSeparateArray = OnePackString.Split(' ');
+                                            string[] Fields = OnePackString.Split(' ');
 
                                             switch (currentSensor.CS_Mode)
                                             {
                                                 case ContinuousSendMode.REGULAR_ASCII:
-                                                    if (ContinuousSendingMode3PacketSeparateArray.Length > 0)
+                                                    if (Fields.Length > 0)
                                                     {
                                                         // A three-field "x FREQ f" line updates the shown
                                                         // pulse frequency. Other lines keep the last freq,
                                                         // which is a field of the class.
-                                                        if ((ContinuousSendingMode3PacketSeparateArray.Length == 3) && (ContinuousSendingMode3PacketSeparateArray[1] == "FREQ"))
+                                                        if ((Fields.Length == 3) && (Fields[1] == "FREQ"))
                                                         {
-                                                            freq = Convert.ToDouble(ContinuousSendingMode3PacketSeparateArray[2]);
+                                                            freq = Convert.ToDouble(Fields[2]);
                                                             string s = GlobalFunctions.EngineeringFormat(freq, 0);
                                                             AdditionalData3.Text = s + "Hz";
                                                         }
@@ -860,7 +860,7 @@ namespace SelsaRa
                                                                 time_uS = (int)(1.0e6 / freq);
                                                             }
                                                             CS_mode_label.Text = currentSensor.CS_Mode.ToString();
-                                                            PrepareAndPrintData(ContinuousSendingMode3PacketSeparateArray[0], time_uS, true);
+                                                            PrepareAndPrintData(Fields[0], time_uS, true);
                                                         }
 
                                                         LabelWrite = true;
@@ -869,10 +869,10 @@ namespace SelsaRa
 
 
                                                 case ContinuousSendMode.PYRO_FULL_ASCII:
-                                                    if (ContinuousSendingMode3PacketSeparateArray.Length == 3)
+                                                    if (Fields.Length == 3)
                                                     {
-                                                        uint NewCurrentPyroFullAsciiTimeStampValue = Convert.ToUInt32(ContinuousSendingMode3PacketSeparateArray[1]);
-                                                        uint NewCurrentPyroFullAsciiIndexValue = Convert.ToUInt32(ContinuousSendingMode3PacketSeparateArray[0]);
+                                                        uint NewCurrentPyroFullAsciiTimeStampValue = Convert.ToUInt32(Fields[1]);
+                                                        uint NewCurrentPyroFullAsciiIndexValue = Convert.ToUInt32(Fields[0]);
                                                         // Time-stamp delta with wraparound. After
                                                         // MAX_TIME_STAMP the counter restarts at 0, so the
                                                         // span is (MAX - old) + new + 1. For example, with
@@ -925,7 +925,7 @@ namespace SelsaRa
                                                         if ((freq < MaxPoinInSecond) || (ind % (int)(freq / MaxPoinInSecond) == 0))
                                                         {
                                                             CS_mode_label.Text = currentSensor.CS_Mode.ToString();
-                                                            PrepareAndPrintData(ContinuousSendingMode3PacketSeparateArray[2], (int)dTime_uS, true);
+                                                            PrepareAndPrintData(Fields[2], (int)dTime_uS, true);
                                                         }
                                                         LabelWrite = true;
                                                     }
@@ -950,21 +950,21 @@ namespace SelsaRa
                                 int numOfPacket = HrecByteArray.Length / ONE_MEASURE_PACKAGE_SIZE;
                                 for (int i = 0; i < numOfPacket; i++)
                                 {
-                                    int tmpi = ONE_MEASURE_PACKAGE_SIZE * i;
+                                    int RecordStart = ONE_MEASURE_PACKAGE_SIZE * i;
                                     // Byte 0 is the record type. Bytes 1..3 are a 24-bit
                                     // little-endian time stamp. Bytes 4..7 hold a float value, or
                                     // in type 12 an index and an ADC word.
-                                    byte command_OR_statusByte = HrecByteArray[tmpi];
+                                    byte RecordType = HrecByteArray[RecordStart];
 
                                     double currentValueMeasurement_in_fl = 0;
                                     if (currentSensor.CS_Mode != ContinuousSendMode.PYRO_BINARY_ADC_RAW)
                                     {
                                         // The float is read only outside raw ADC mode. Type 12
                                         // replaces it with a scaled ADC value.
-                                        currentValueMeasurement_in_fl = BitConverter.ToSingle(HrecByteArray, tmpi + 4);
+                                        currentValueMeasurement_in_fl = BitConverter.ToSingle(HrecByteArray, RecordStart + 4);
                                     }
-                                    uint newTimeStampFromDevice = (uint)(HrecByteArray[tmpi + 1] | (HrecByteArray[tmpi + 1 + 1] << 8) | (HrecByteArray[tmpi + 1 + 2] << 16));
-                                    switch (command_OR_statusByte)
+                                    uint newTimeStampFromDevice = (uint)(HrecByteArray[RecordStart + 1] | (HrecByteArray[RecordStart + 1 + 1] << 8) | (HrecByteArray[RecordStart + 1 + 2] << 16));
+                                    switch (RecordType)
                                     {
                                         case 11:      // last pulse
                                             break;
@@ -996,8 +996,8 @@ namespace SelsaRa
                                             // The raw ADC word is in bytes 6..7 and the pulse
                                             // index in bytes 4..5, both little-endian. The value
                                             // is ADC * K_PYRO - C_PYRO.
-                                            uint PyroADCValue = (uint)(HrecByteArray[tmpi + 6] | (HrecByteArray[tmpi + 6 + 1] << 8));
-                                            uint CurrentIndexValue = (uint)(HrecByteArray[tmpi + 4] | (HrecByteArray[tmpi + 4 + 1] << 8));
+                                            uint PyroADCValue = (uint)(HrecByteArray[RecordStart + 6] | (HrecByteArray[RecordStart + 6 + 1] << 8));
+                                            uint CurrentIndexValue = (uint)(HrecByteArray[RecordStart + 4] | (HrecByteArray[RecordStart + 4 + 1] << 8));
                                             currentValueMeasurement_in_fl = PyroADCValue * currentSensor.K_PYRO - currentSensor.C_PYRO;
 
                                             // The 16-bit index wraps using MAX_INDEX_BINARY, in

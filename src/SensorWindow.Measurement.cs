@@ -285,11 +285,11 @@ namespace SelsaRa
             // StatisticEn false, the next sample overwrites the same slot.
             if (!StatisticEn) return;
 
-            GlobalFunctions.StatisticStruct ans;
-            ans.STDev = 0;
-            ans.Average = 0;
-            ans.Maximum = 0;
-            ans.Minimum = 0;
+            GlobalFunctions.StatisticStruct Stat;
+            Stat.STDev = 0;
+            Stat.Average = 0;
+            Stat.Maximum = 0;
+            Stat.Minimum = 0;
 
             // Tau is the mean step time in microseconds over non-zero entries only, so unused
             // slots do not pull the average down. For example, steps 1000 and 3000 with the rest 0
@@ -328,17 +328,17 @@ namespace SelsaRa
             if (TimeDiff >= StatisticUdateTimeMs)
             {
                 StatisticOldTime = TimeNow;
-                ans = GlobalFunctions.StatisticCalculation(StatisticCurrentValueArray, Tau, StatisticArrayPointer, TimeWnd);
+                Stat = GlobalFunctions.StatisticCalculation(StatisticCurrentValueArray, Tau, StatisticArrayPointer, TimeWnd);
 
                 // STDev is formatted with exponent factor 0, not the reading's own exponent like
                 // the other three.
-                string PStr = GlobalFunctions.EngineeringFormat(ans.STDev, 0);
+                string PStr = GlobalFunctions.EngineeringFormat(Stat.STDev, 0);
                 STDevPrintLabel.Text = PStr + GlobalFunctions.CurrentUnitsSuffix(currentSensor.CurrentUnit);
-                PStr = GlobalFunctions.EngineeringFormat(ans.Average, ExponentFactor);
+                PStr = GlobalFunctions.EngineeringFormat(Stat.Average, ExponentFactor);
                 AveragePrintLabel.Text = PStr + GlobalFunctions.CurrentUnitsSuffix(currentSensor.CurrentUnit);
-                PStr = GlobalFunctions.EngineeringFormat(ans.Maximum, ExponentFactor);
+                PStr = GlobalFunctions.EngineeringFormat(Stat.Maximum, ExponentFactor);
                 MaximumPrintLabel.Text = PStr + GlobalFunctions.CurrentUnitsSuffix(currentSensor.CurrentUnit);
-                PStr = GlobalFunctions.EngineeringFormat(ans.Minimum, ExponentFactor);
+                PStr = GlobalFunctions.EngineeringFormat(Stat.Minimum, ExponentFactor);
                 MinimumPrintLabel.Text = PStr + GlobalFunctions.CurrentUnitsSuffix(currentSensor.CurrentUnit);
             }
             // Circular buffer of 40000 samples: the index wraps from 39999 back to 0.
@@ -420,7 +420,7 @@ namespace SelsaRa
                     // The device state is saved once, when the link is lost, since the first
                     // attempt's disconnect stops measuring; CheckDevice resumes measurement after
                     // any attempt or a Retry only if it was running.
-                    tmpDS = deviceSt;
+                    StateBeforeReconnect = deviceSt;
                     ConnectState = RenewConnectiontSate.TryAutoReconnect;
                     InformationPopMessageStart("Connection problem," + "\n" + "try reconnect", true);
                     MeasurementTimerAct(true, TimeInterval);
@@ -482,7 +482,7 @@ namespace SelsaRa
                         if (ReadSensorProperty())
                         {
                             ConnectState = RenewConnectiontSate.ConnectionEnable;
-                            if (tmpDS == DeviceState.Measurement)
+                            if (StateBeforeReconnect == DeviceState.Measurement)
                             {
                                 StartMeasurementFunc();
                             }

@@ -111,7 +111,7 @@ namespace SelsaRa
         Form InformationPopMessage;
         bool InformationPopMessageAct;
 
-        DeviceState tmpDS;
+        DeviceState StateBeforeReconnect;
         
         int TimeWithoutData;
         /// <summary>

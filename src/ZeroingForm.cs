@@ -37,7 +37,7 @@ namespace SelsaRa
     /// <summary>
     /// Count of PROCESSING ticks, shown as elapsed seconds.
     /// </summary>
-    int tim;
+    int ElapsedSeconds;
 
     private enum ZeroingState
     {
@@ -279,8 +279,8 @@ namespace SelsaRa
           ZeroingStatusLabel.ForeColor = System.Drawing.Color.Black;
           TimerLabel.Visible = true;
           TimerLabelMes.Visible = true;
-          tim = 0;
-          TimerLabel.Text = tim.ToString();
+          ElapsedSeconds = 0;
+          TimerLabel.Text = ElapsedSeconds.ToString();
           // Going to default keeps the tick handler attached so the next tick polls progress.
           goto default;
         case ZeroingState.PROCESSING:
@@ -307,8 +307,8 @@ namespace SelsaRa
             ZeroingSt = ZeroingState.END;
           }
           // Counted once per one-second poll, e.g. the 30th poll shows "30".
-          tim++;
-          TimerLabel.Text = tim.ToString("00");
+          ElapsedSeconds++;
+          TimerLabel.Text = ElapsedSeconds.ToString("00");
           goto default;
         case ZeroingState.END:
           StartZeroingButton.Enabled = true;
