@@ -67,7 +67,7 @@ namespace SelsaRa
         private bool FirstTimeMeasFlag = true;
         private DateTime TimeOld = DateTime.Now;
         private DateTime UpdateLabel = DateTime.Now;
-        private int MaxPoinInSecond = 200;
+        private int MaxPoinInSecond = MAX_COUNT_OF_SENDING_PACKET;
         private List<byte> ReceivedRawData = new List<byte>();
 
 

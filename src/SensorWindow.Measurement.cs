@@ -1001,7 +1001,8 @@ namespace SelsaRa
         {
             string ans = " ";
             GlobalFunctions.StatisticStruct Stat;
-            // The constant passed here is used as the noise threshold argument.
+            // 66666.67 us between samples makes the 10 s window of TestAllRAngeNoise span its
+            // 150 samples.
             if (GlobalFunctions.TestAllRAngeNoise(StatisticCurrentValueArray, 66666.66666666667, StatisticArrayPointer, out Stat))
             {
                 SendCommand("RR", "*", out ans);
