@@ -49,8 +49,8 @@ namespace SelsaRa
 
         public bool SendCommandLongWait(string comm, string ReplyExpected, out string ANS)
         {
-            int a;
-            return SendCommand(comm, ReplyExpected, out ANS, out a, false, false);
+            int useless;
+            return SendCommand(comm, ReplyExpected, out ANS, out useless, false, false);
         }
 
         /// <summary>

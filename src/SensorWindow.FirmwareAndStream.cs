@@ -486,7 +486,7 @@ namespace SelsaRa
         
         void TestSpeedProc()
         {
-            StringBuilder HPrecBuffer = new StringBuilder();
+            StringBuilder ReceivedText = new StringBuilder();
 
             if (TestSpeedFlag)
             {
@@ -518,8 +518,8 @@ namespace SelsaRa
                 while (TestSpeedFlag)
                 {
                     Application.DoEvents();
-                    TelnetConn.ParseTelnet(HPrecBuffer);
-                    int LengthOfStr = HPrecBuffer.Length;
+                    TelnetConn.ParseTelnet(ReceivedText);
+                    int LengthOfStr = ReceivedText.Length;
                     if (startflag == false)
                     {
                         if (LengthOfStr > 0)
@@ -527,7 +527,7 @@ namespace SelsaRa
                             FirstReceiveTime = LastReceiveTime = DateTime.Now;
                             numOfChar = LengthOfStr;
                             LengthOfStr = 0;
-                            HPrecBuffer.Clear();
+                            ReceivedText.Clear();
                             startflag = true;
                         }
                     }
@@ -538,7 +538,7 @@ namespace SelsaRa
                             LastReceiveTime = DateTime.Now;
                             numOfChar += LengthOfStr;
                             LengthOfStr = 0;
-                            HPrecBuffer.Clear();
+                            ReceivedText.Clear();
                         }
                         DateTime currentTime = DateTime.Now;
                         TimeSpan TotalTime = currentTime.Subtract(FirstReceiveTime);
@@ -559,7 +559,7 @@ namespace SelsaRa
                             numOfChar = 0;
                             startflag = false;
                             LengthOfStr = 0;
-                            HPrecBuffer.Clear();
+                            ReceivedText.Clear();
                         }
                     }
                 }
@@ -594,11 +594,11 @@ namespace SelsaRa
             // Otherwise nothing is sent and the method still returns true.
             if ((currentSensor.Type == SensorType.PY) && (TypeOfConnection == ConnectionType.EthernetTelnet) && (DeviceMode == MainWindow.DeviceMode.APPLICATION))
             {
-                string HRecbuf;
+                string Reply;
                 // HS 2 is sent before CS, and CS is sent only if HS 2 is accepted.
                 if (SendCommand("HS 2", "*"))
                 {
-                    if (SendCommand("CS " + ((int)mode).ToString(), "*", out HRecbuf))
+                    if (SendCommand("CS " + ((int)mode).ToString(), "*", out Reply))
                     {
                         currentSensor.CS_Mode = mode;
                         AdditionalData1.Text = "";
@@ -640,7 +640,7 @@ namespace SelsaRa
             // The measurement timer is stopped for the whole parse and restarted at the end. Any
             // early return before that point leaves it stopped.
             MeasurementTimerAct(false, 0);
-            List<byte> HrecBuffer = new List<byte>();
+            List<byte> ReceivedPacket = new List<byte>();
             List<byte> RecBufferFromTCPsocket = new List<byte>();
             if (TelnetConn.ParseRAW_tcp(RecBufferFromTCPsocket) == false)
             {
@@ -744,7 +744,7 @@ namespace SelsaRa
                             if (ascii_en)
                             {
                                 // RecBuffer is completed string
-                                HrecBuffer = ReceivedRawData.GetRange(0, ReceivedRawData.Count);
+                                ReceivedPacket = ReceivedRawData.GetRange(0, ReceivedRawData.Count);
                                 ReceivedRawData.RemoveRange(0, ReceivedRawData.Count);
                                 parse_proc_flag = true;
                             }
@@ -762,7 +762,7 @@ namespace SelsaRa
                                 if (ReceivedRawData.Count >= (LengthOfData + BufferLengthForPacketAnalise))
                                 {
                                     // received complete packet
-                                    HrecBuffer = ReceivedRawData.GetRange(BufferLengthForPacketAnalise, LengthOfData);
+                                    ReceivedPacket = ReceivedRawData.GetRange(BufferLengthForPacketAnalise, LengthOfData);
                                     ReceivedRawData.RemoveRange(0, LengthOfData + BufferLengthForPacketAnalise);
                                     parse_proc_flag = true;
                                 }
@@ -788,14 +788,14 @@ namespace SelsaRa
                         case ContinuousSendMode.REGULAR_ASCII:
                         case ContinuousSendMode.PYRO_FULL_ASCII:
                             {
-                                if (HrecBuffer.Count == 0) break;
-                                // HrecBuffer include all received string, parsing procedure:
-                                if (HrecBuffer.Count > max_buff)
+                                if (ReceivedPacket.Count == 0) break;
+                                // ReceivedPacket include all received string, parsing procedure:
+                                if (ReceivedPacket.Count > max_buff)
                                 {
-                                    max_buff = HrecBuffer.Count;
+                                    max_buff = ReceivedPacket.Count;
                                 }
-                                string TempReceivedString = Encoding.UTF8.GetString(HrecBuffer.ToArray());
-                                HrecBuffer.Clear();
+                                string TempReceivedString = Encoding.UTF8.GetString(ReceivedPacket.ToArray());
+                                ReceivedPacket.Clear();
                                 // One loop pass for each '*', since each reading line starts with
                                 // '*' and ends with '\n'.
                                 int NumOfPackets = TempReceivedString.Count(f => f == '*');
@@ -942,28 +942,28 @@ namespace SelsaRa
                         case ContinuousSendMode.PYRO_BINARY_ADC_RAW:
                             // Binary data is read as 8-byte records. Trailing bytes that do not
                             // fill a record are ignored.
-                            byte[] HrecByteArray = HrecBuffer.ToArray();
-                            HrecBuffer.Clear();
-                            max_buff = HrecByteArray.Length > max_buff ? HrecByteArray.Length : max_buff;
-                            if (HrecByteArray.Length > 0)
+                            byte[] PacketBytes = ReceivedPacket.ToArray();
+                            ReceivedPacket.Clear();
+                            max_buff = PacketBytes.Length > max_buff ? PacketBytes.Length : max_buff;
+                            if (PacketBytes.Length > 0)
                             {
-                                int numOfPacket = HrecByteArray.Length / ONE_MEASURE_PACKAGE_SIZE;
+                                int numOfPacket = PacketBytes.Length / ONE_MEASURE_PACKAGE_SIZE;
                                 for (int i = 0; i < numOfPacket; i++)
                                 {
                                     int RecordStart = ONE_MEASURE_PACKAGE_SIZE * i;
                                     // Byte 0 is the record type. Bytes 1..3 are a 24-bit
                                     // little-endian time stamp. Bytes 4..7 hold a float value, or
                                     // in type 12 an index and an ADC word.
-                                    byte RecordType = HrecByteArray[RecordStart];
+                                    byte RecordType = PacketBytes[RecordStart];
 
                                     double currentValueMeasurement_in_fl = 0;
                                     if (currentSensor.CS_Mode != ContinuousSendMode.PYRO_BINARY_ADC_RAW)
                                     {
                                         // The float is read only outside raw ADC mode. Type 12
                                         // replaces it with a scaled ADC value.
-                                        currentValueMeasurement_in_fl = BitConverter.ToSingle(HrecByteArray, RecordStart + 4);
+                                        currentValueMeasurement_in_fl = BitConverter.ToSingle(PacketBytes, RecordStart + 4);
                                     }
-                                    uint newTimeStampFromDevice = (uint)(HrecByteArray[RecordStart + 1] | (HrecByteArray[RecordStart + 1 + 1] << 8) | (HrecByteArray[RecordStart + 1 + 2] << 16));
+                                    uint newTimeStampFromDevice = (uint)(PacketBytes[RecordStart + 1] | (PacketBytes[RecordStart + 1 + 1] << 8) | (PacketBytes[RecordStart + 1 + 2] << 16));
                                     switch (RecordType)
                                     {
                                         case 11:      // last pulse
@@ -996,8 +996,8 @@ namespace SelsaRa
                                             // The raw ADC word is in bytes 6..7 and the pulse
                                             // index in bytes 4..5, both little-endian. The value
                                             // is ADC * K_PYRO - C_PYRO.
-                                            uint PyroADCValue = (uint)(HrecByteArray[RecordStart + 6] | (HrecByteArray[RecordStart + 6 + 1] << 8));
-                                            uint CurrentIndexValue = (uint)(HrecByteArray[RecordStart + 4] | (HrecByteArray[RecordStart + 4 + 1] << 8));
+                                            uint PyroADCValue = (uint)(PacketBytes[RecordStart + 6] | (PacketBytes[RecordStart + 6 + 1] << 8));
+                                            uint CurrentIndexValue = (uint)(PacketBytes[RecordStart + 4] | (PacketBytes[RecordStart + 4 + 1] << 8));
                                             currentValueMeasurement_in_fl = PyroADCValue * currentSensor.K_PYRO - currentSensor.C_PYRO;
 
                                             // The 16-bit index wraps using MAX_INDEX_BINARY, in
@@ -1102,7 +1102,7 @@ namespace SelsaRa
 
                                     }
                                 }//for (int i = 0; i < numOfPacket; i++)
-                            }//if (HrecByteArray.Length > 0)                   
+                            }//if (PacketBytes.Length > 0)                   
                             break;
                         default:    // unknown received packet
                             break;
